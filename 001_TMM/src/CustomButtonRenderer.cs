@@ -1,0 +1,20 @@
+using TMM;
+using Android.Content;
+using Android.Widget;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using TMM.UIElements;
+
+namespace TMM
+{
+    class CustomButtonRenderer : ButtonRenderer
+    {
+        /// <summary>
+        /// Passes the context to ButtonRenderer and adds no behaviour of its own.
+        /// </summary>
+        public CustomButtonRenderer(Context context)
+            : base(context)
+        {
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Threading.Tasks;
+using TMM.Infrastructure;
+using TMM.Model.BusinessLogic;
+using TMM.Pages.ViewModels;
+using TPSDKHelper;
+using Brimeto.Ssi.Interfaces.Calibration;
+using Xamarin.Forms;
+
+namespace TMM.Model
+{
+    /// <summary>
+    /// Runs the tilt sensor bias calibration and feeds each calibration step into the bound step
+    /// properties.
+    /// </summary>
+    class BiasCalibration : IMUCalibrationHelper
+    {
+        private bool startButtonNotPressed;
+
+        public bool StartButtonNotPressed   // on R2, startButton needs to be pressed to start calibration
+        {
+            get => startButtonNotPressed;
+            set
+            {
+                if(value == StartButtonNotPressed) return;
+                startButtonNotPressed = value;
+                OnPropertyChanged();
+            }
+        }
+        public BiasCalibration()
+        {
+            StartBiasCalibration();
+            // Set after starting, so updates arriving in the meantime still see the initial false
+            // value and confirm automatically.
+            StartButtonNotPressed = true;
+        }
+        public void StartBiasCalibration()
+        {
+            TelvirixLogging.LOG.I("Starting bias calibration...");
+            StartListeningForIMUTilt();
+            var appModel = Xamarin.Forms.DependencyService.Get<ApplicationModel>();
+            appModel.GnssHelper.StartBiasCalibration(
+                ui => {
+                    // Once the user has pressed start, each new step is confirmed automatically
+                    // without waiting for another press.
+                    if (!StartButtonNotPressed)
+                        ui.ConfirmAction?.Invoke();
+                    StepInstruction = ui.Instruction;
+                    CalibrationType = ui.CalibrationType;
+                    StepImage = string.IsNullOrEmpty(ui.ImageFile) ? null : new FileImageSource { File = ui.ImageFile };
+                    StepFeedback = ($"CalibrationState_{ui.CalibrationState}").Translate();
+                    StepProgress = (ui.Progress / 100.0);
+                    ShowEBubble = ui.ShowEBubble;
+                    // Confirming is disabled while the receiver is recording.
+                    StepConfirmCommandEnabled = ! (ui.CalibrationState == CalibrationState.RECORDING);
+                    confirmAction = () =>
+                    {
+                        StartButtonNotPressed = false;
+                        ui.ConfirmAction?.Invoke();
+                    };
+                    ConfirmButtonText = ui.ConfirmButtonText;
+                    cancelAction = ui.CancelAction;
+                },
+                result =>
+                {   // OnCalibrationCompleted:
+                    TelvirixLogging.LOG.I($"Bias calibration finished, success: {result}");
+                    StopListeningForIMUTilt();
+                    // Only success shows an alert and waits for the user to press OK before
+                    // finishing; failure finishes at once, so the failure text is never shown.
+                    if (result)
+                        DependencyService.Get<IMessage>().StickyAlert("calibrationResultTitle".Translate(),
+                            result ? "calibrationFinishedSuccess".Translate() : "calibrationFinishedFailure".Translate()).ContinueWith((Task t) =>
+                            {
+                                // This needs user's interaction on Android ( press OK)
+                                Device.BeginInvokeOnMainThread(() => FinishAction?.Invoke());
+                            });
+                    else
+                        Device.BeginInvokeOnMainThread(() => FinishAction?.Invoke());
+                });
+        }
+    }
+}
