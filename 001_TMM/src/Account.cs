@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using Plugin.Messaging;
 using Brimeto.Licensing.V2;
 using Xamarin.Forms;
-using Constants = TMM_Core.Constants;
 
 namespace TMM
 {
@@ -165,7 +164,7 @@ namespace TMM
 
             if (string.IsNullOrEmpty(appID))
             {
-                appID = Constants.AppID; //default to TMM appId
+                appID = Constants.ApplicationId; //default to TMM appId
             }
 
             if (!IsLoggedIn())
@@ -193,13 +192,13 @@ namespace TMM
                     token_test = true;
                 }
 
-                if (!appID.Equals(Constants.AppID))
+                if (!appID.Equals(Constants.ApplicationId))
                 {
                     //We must always download a TMM license in order to support paywall and to determine if a user is a super user to change a user demo level
-                    if (LicenseGroup(Constants.AppID, false) == null)
+                    if (LicenseGroup(Constants.ApplicationId, false) == null)
                     {
                         LOG.I("Download TMM licenses for " + user.Name);
-                        Licensing().DownloadLicense(user, Constants.AppID);
+                        Licensing().DownloadLicense(user, Constants.ApplicationId);
                         LOG.I("Download TMM licenses for " + user.Name + " completed");
                     }
                     else
@@ -233,7 +232,7 @@ namespace TMM
             }
             ClearLicenseGroupCache();
             DependencyService.Get<AppController>().SyncLegacyFiles();
-            LogLicenseInfo(user, Constants.AppID);
+            LogLicenseInfo(user, Constants.ApplicationId);
             Task.Run(() => DependencyService.Get<Settings>().AvailableInstrumentTypesCache.Update());
             return result;
         }
@@ -490,7 +489,7 @@ namespace TMM
 
             try
             {
-                Licensing().Logout(user, Constants.AppID);
+                Licensing().Logout(user, Constants.ApplicationId);
                 user = null;
                 DependencyService.Get<AppController>().SyncLegacyFiles();
                 SaveCurrentUser(); // clear TID
@@ -591,7 +590,7 @@ namespace TMM
         /// </summary>
         private bool LocationSharingEnabled()
         {
-            return !double.IsNaN(GetPrecisionLimit(Constants.AppID));
+            return !double.IsNaN(GetPrecisionLimit(Constants.ApplicationId));
         }
 
         private bool ProcessIsDebuggable(string callingPackage)
@@ -808,7 +807,7 @@ namespace TMM
 
         public ILicenseInfo GetPaygDetails()
         {
-            var group = LicenseGroup(Constants.AppID, true);
+            var group = LicenseGroup(Constants.ApplicationId, true);
             var license = group?.Licenses?.SingleOrDefault(x => x.Type == "PREPAID"); // a multi-prepaid license
             if (license == null)
             {
@@ -821,7 +820,7 @@ namespace TMM
                 Task.Run(() =>
                 {
                     LOG.I("GetPaygDetails: Downloading license");
-                    DownloadLicense(Constants.AppID);
+                    DownloadLicense(Constants.ApplicationId);
                 });
 
                 return null;
@@ -844,7 +843,7 @@ namespace TMM
                 return 100;
             }
 
-            var licenseGroup = LicenseGroup(Constants.AppID, true);
+            var licenseGroup = LicenseGroup(Constants.ApplicationId, true);
             if (licenseGroup == null || licenseGroup.HasExpired)
             {
                 // free

@@ -6,7 +6,8 @@ using TMM.Pages.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportEffect(typeof(TMM.AndroidLongPressedEffect), "AndroidLongPressedEffect")]
+[assembly: ResolutionGroupName("TMM")]
+[assembly: ExportEffect(typeof(TMM.AndroidLongPressedEffect), "LongPressedEffect")]
 namespace TMM
 {
     /// <summary>

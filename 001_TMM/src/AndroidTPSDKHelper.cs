@@ -9,7 +9,6 @@ using Brimeto.Licensing.V2;
 using Brimeto.Ssi.DriverCommon.Core.Android;
 using Brimeto.Ssi.DriverManagement.Android;
 using TMM.Model.Data.MockLocation;
-using TMM.Resources;
 using TMM.WebSocketServer;
 using Xamarin.Forms;
 

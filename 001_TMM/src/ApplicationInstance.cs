@@ -5,9 +5,8 @@ using System.Linq;
 using TMM.Pages.Views;
 using Xamarin.Forms;
 using TMM.Pages;
-using TMM.Pages.CustomSliders;
-using TMM.Resources;
 using NavigationPage = TMM.Pages.NavigationPage;
+using OBVIBEX;
 
 namespace TMM
 {
@@ -474,12 +473,12 @@ namespace TMM
 
                 GnssStatus.GeoidModel = position.GeoidModel;
 
-                if (position.SourceReferenceFrame != ReferenceFrameId.FRAME_UNKNOWN)
+                if (position.SourceReferenceFrame != ReferenceFrameHelper.ReferenceFrameExt.Off)
                     GnssStatus.SourceReferenceFrame = string.Format("{0}; {1:F2}", ReferenceFrameHelper.ReferenceFrameToDisplayString(position.SourceReferenceFrame), position.SourceReferenceFrameEpoch);
                 else
                     GnssStatus.SourceReferenceFrame = "";
 
-                if (position.TargetReferenceFrame != ReferenceFrameId.FRAME_UNKNOWN)
+                if (position.TargetReferenceFrame != ReferenceFrameHelper.ReferenceFrameExt.Off)
                 {
                     var targetRefFrame = string.Format("{0}; {1:F2}", ReferenceFrameHelper.ReferenceFrameToDisplayString(position.TargetReferenceFrame), position.TargetReferenceFrameEpoch);
                     if (!string.IsNullOrEmpty(position.TargetEPSGCode))

@@ -27,6 +27,7 @@ using Brimeto.Ssi.Interfaces.Gnss.Satellites;
 using Xamarin.Auth;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using OBVIBEX;
 
 
 namespace TMM

@@ -37,6 +37,27 @@ namespace TMM
             }
             catch (OverflowException) { }
         }
+
+        /// <summary>
+        /// Average rate over the last countDuration; older entries are dropped.
+        /// </summary>
+        public long BytesReceivedPerSecond()
+        {
+            DateTime oldest = DateTime.Now - countDuration;
+            foreach (DateTime time in bytesReceivedAtTime.Keys)
+            {
+                if (time < oldest)
+                {
+                    bytesReceivedAtTime.TryRemove(time, out _);
+                }
+            }
+            long sum = 0;
+            foreach (long bytes in bytesReceivedAtTime.Values)
+            {
+                sum += bytes;
+            }
+            return sum / (long)countDuration.TotalSeconds;
+        }
     }
 
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using TMM.Resources;
 using System.Threading;
 using Brimeto.Ssi.Interfaces.Gnss;
 using TMM.Pages.Views;

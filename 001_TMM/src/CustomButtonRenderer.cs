@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using TMM.UIElements;
 
 namespace TMM
 {

@@ -9,11 +9,9 @@ using Android.Webkit;
 using Android.Widget;
 using Android.OS;
 using Brimeto.Ssi.DriverCommon.Constant;
-using TMMUtils.Constant;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using TMM.UIElements;
 
 namespace TMM
 {

@@ -3,8 +3,9 @@ using System.IO;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Messaging;
+using OBVIBEX;
 
-[assembly: Xamarin.Forms.Dependency(typeof(TMM.OSSpecific.OSSpecific_Android))]
+[assembly: Xamarin.Forms.Dependency(typeof(TMM.OSSpecific_Android))]
 
 namespace TMM
 {

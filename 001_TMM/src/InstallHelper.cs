@@ -76,7 +76,7 @@ namespace TMM
                 // Also true when a known instrument type is selected, even if the service is
                 // missing.
                 return (BBAPK != null && BBAPK.IsInstalled) ||
-                    DependencyService.Get<Settings>().CurrentInstrumentType != BluetoothDeviceProviders.InstrumentTypes.InstrumentType.Unknown;
+                    DependencyService.Get<Settings>().CurrentInstrumentType != InstrumentType.NONE;
             }
         }
 
@@ -158,7 +158,7 @@ namespace TMM
                 {
                     // With a known instrument type the service is not needed and its status is
                     // left as it was.
-                    if (DependencyService.Get<Settings>().CurrentInstrumentType != BluetoothDeviceProviders.InstrumentTypes.InstrumentType.Unknown)
+                    if (DependencyService.Get<Settings>().CurrentInstrumentType != InstrumentType.NONE)
                     {
                         usesCatalyst = false;
                     }

@@ -9,6 +9,9 @@ namespace TMM
 		CatalystDA1,			// Catalyst antenna (iOS and Android). Must be first because flutter expects 0 for default value
 		RSeries,				// Brimeto R-series via bluetooth (Android only)
 		SpSeriesSerial,			// Brimeto SP-series via serial bluetooth (Android only)
-		EM100					// Measuring unit via bluetooth (Android and iOS)
+		EM100,					// Measuring unit via bluetooth (Android and iOS)
+		NONE,
+		Catalyst_Internal,
+		External
 	}
 }

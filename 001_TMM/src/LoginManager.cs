@@ -12,6 +12,7 @@ using Brimeto.EMPOWER.Manager;
 using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
 using Xamarin.Forms;
+using OBVIBEX;
 
 namespace TMM
 {

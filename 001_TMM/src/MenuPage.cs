@@ -94,10 +94,10 @@ namespace TMM
 		{
 			// A change in the receiver type refreshes the account entry. A change in the
 			// connection state refreshes the calibration entry. Other properties are ignored.
-			if (e.PropertyName == nameof(GnssHelper.IsCatalystReceiver)) {
+			if (e.PropertyName == nameof(TPSDKHelper.IsCatalystReceiver)) {
 				UpdateCatalystEntry();
 			}
-			else if (e.PropertyName == nameof(GnssHelper.IsConnected)) {
+			else if (e.PropertyName == nameof(TPSDKHelper.IsConnected)) {
 				UpdateCalibrationEntry();
 			}
 		}

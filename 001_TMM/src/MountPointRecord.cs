@@ -1,7 +1,6 @@
 using System;
 using Brimeto.Ssi.DriverCommon.Core.Gnss.Corrections;
 using Xamarin.Forms;
-using TMM.Localization;
 
 namespace TMM
 {

@@ -35,6 +35,7 @@ using System.Net.Http;
 using System.Threading;
 using Android.Gms.Extensions;
 using Uri = Android.Net.Uri;
+using OBVIBEX;
 
 namespace TMM
 {
@@ -1581,7 +1582,7 @@ namespace TMM
                         var locationManager = (LocationManager)Context.GetSystemService(Context.LocationService);
                         if (!locationManager.IsLocationEnabled)
                         {
-                            Xamarin.Forms.DependencyService.Get<TMM.Infrastructure.IMessage>().LongAlert("PleaseEnableLocationForBTScan".Translate());
+                            Xamarin.Forms.DependencyService.Get<TMM.IMessage>().LongAlert("PleaseEnableLocationForBTScan".Translate());
                             // The early exit must clear the shared task too. Otherwise every later
                             // call would get this finished task with an empty list.
                             lock (BTScanningGuard)
@@ -1653,11 +1654,11 @@ namespace TMM
             }
             catch (ActivityNotFoundException) when (!IsDeveloperOptionsEnabled())
             {
-                DependencyService.Get<TMM.Infrastructure.IMessage>().ShortAlert("mockLocationSetupFailedNoDeveloperOptions".Translate());
+                DependencyService.Get<TMM.IMessage>().ShortAlert("mockLocationSetupFailedNoDeveloperOptions".Translate());
             }
             catch (Exception)
             {
-                DependencyService.Get<TMM.Infrastructure.IMessage>().ShortAlert("mockLocationSetupFailed".Translate());
+                DependencyService.Get<TMM.IMessage>().ShortAlert("mockLocationSetupFailed".Translate());
             }
         }
 
@@ -1686,7 +1687,7 @@ namespace TMM
             }
             catch (Exception)
             {
-                DependencyService.Get<TMM.Infrastructure.IMessage>().ShortAlert("firmwareUpdateFailed".Translate());
+                DependencyService.Get<TMM.IMessage>().ShortAlert("firmwareUpdateFailed".Translate());
             }
         }
 
@@ -1908,7 +1909,7 @@ namespace TMM
             }
             catch (Exception)
             {
-                DependencyService.Get<TMM.Infrastructure.IMessage>().ShortAlert("batteryOptimizationSetupFailed".Translate());
+                DependencyService.Get<TMM.IMessage>().ShortAlert("batteryOptimizationSetupFailed".Translate());
             }
         }
 

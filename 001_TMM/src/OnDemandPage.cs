@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Brimeto.Ssi.Interfaces.Subscriptions;
-using TMM.Model.BusinessLogic.Payg;
 using TMM.Pages.Views;
 using Xamarin.Forms;
 

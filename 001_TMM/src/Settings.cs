@@ -6,6 +6,7 @@ using TMM.Annotations;
 using TMM.Model.Data;
 using Brimeto.Ssi.GnssCommon;
 using Xamarin.Forms;
+using OBVIBEX;
 
 namespace TMM
 {

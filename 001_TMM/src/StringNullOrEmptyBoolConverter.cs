@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using TMM.Resources;
 using Brimeto.ITRF;
 using Brimeto.Ssi.Interfaces.Corrections;
 using Brimeto.Ssi.Interfaces.Device;

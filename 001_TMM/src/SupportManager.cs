@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Brimeto.ITRF;
 using Plugin.Messaging;
-using TMM.Resources;
 using Xamarin.Forms;
 
 namespace TMM {

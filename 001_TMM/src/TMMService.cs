@@ -18,6 +18,7 @@ using Android.Graphics;
 using TMM.Model.BusinessLogic;
 using Android.Database;
 using AndroidX.Core.App;
+using OBVIBEX;
 
 namespace TMM
 {

@@ -44,6 +44,7 @@ using Brimeto.Licensing.V2;
 using TMM.Annotations;
 using TMM.Ssi.InterfaceManager;
 using Xamarin.Forms;
+using OBVIBEX;
 
 namespace TMM
 {

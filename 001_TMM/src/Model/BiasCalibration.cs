@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using TMM.Infrastructure;
 using TMM.Model.BusinessLogic;
 using TMM.Pages.ViewModels;
-using TPSDKHelper;
 using Brimeto.Ssi.Interfaces.Calibration;
 using Xamarin.Forms;
 

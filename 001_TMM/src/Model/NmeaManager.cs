@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMM.Model.Data;
-using TPSDKHelper;
 using Brimeto.Ssi.Interfaces.Gnss.NMEAOutput;
 using Xamarin.Forms;
 
@@ -13,10 +12,10 @@ namespace TMM.Model
     /// </summary>
     public class NmeaManager
     {
-        private readonly TPSDKHelper.TPSDKHelper TPSDKHelper;
+        private readonly TMM.TPSDKHelper TPSDKHelper;
         private ISsiNmeaOutputBeta interfaceToSensor;
 
-        public NmeaManager(TPSDKHelper.TPSDKHelper TPSDKHelper)
+        public NmeaManager(TMM.TPSDKHelper TPSDKHelper)
         {
             this.TPSDKHelper = TPSDKHelper;
             if (Connected())
@@ -33,7 +32,7 @@ namespace TMM.Model
             {
                 if (false == Connected())
                 {
-                    var sursName = DependencyService.Get<Model.Data.Settings>().CurrentInstrumentType;
+                    var sursName = DependencyService.Get<Settings>().CurrentInstrumentType;
                     DependencyService.Get<IMessage>().LongAlert($"Failed to set NMEA Output. Please connect to {sursName} first.");
                     return;
                 }

@@ -6,7 +6,7 @@ using Brimeto.Ssi.Interfaces.Calibration;
 using Brimeto.Ssi.Interfaces.Gnss.InertialNavigation;
 using Brimeto.Ssi.Interfaces.Gnss.MotionSensor;
 using Xamarin.Forms;
-using static TPSDKHelper;
+using static TMM.TPSDKHelper;
 
 namespace TMM.Model
 {

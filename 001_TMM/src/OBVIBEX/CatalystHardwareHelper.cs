@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using TMM;
 
 namespace OBVIBEX
 {
@@ -48,12 +49,12 @@ namespace OBVIBEX
 
         public void LOG()
         {
-           OBVIBEX.LOG.I("Antenna serial# : " + SerialNumber);
-           OBVIBEX.LOG.I("Antenna hardware: " + HardwareVersion);
-           OBVIBEX.LOG.I("Antenna software: " + VersionNumber);
-           OBVIBEX.LOG.I("Antenna usb mode: " + (HostMode ? "Host" : "peripheral"));
+           TMM.LOG.I("Antenna serial# : " + SerialNumber);
+           TMM.LOG.I("Antenna hardware: " + HardwareVersion);
+           TMM.LOG.I("Antenna software: " + VersionNumber);
+           TMM.LOG.I("Antenna usb mode: " + (HostMode ? "Host" : "peripheral"));
             if (UnsupportedAntenna())
-               OBVIBEX.LOG.I("UNSUPPORTED ANTENNA!!");
+               TMM.LOG.I("UNSUPPORTED ANTENNA!!");
         }
     }
 

@@ -9,6 +9,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using TMM;
 
 namespace OBVIBEX
 {

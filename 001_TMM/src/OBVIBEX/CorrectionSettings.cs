@@ -2,9 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using HtmlAgilityPack;
-using OBVIBEX.Annotations;
-using OBVIBEX.Model.Data;
+using TMM.Annotations;
+using TMM.Model.Data;
 using Xamarin.Forms;
+using TMM;
 
 namespace OBVIBEX
 {

@@ -21,6 +21,7 @@ using Android.Views;
 using Android.Widget;
 using Android.Util;
 using Android.InputMethodServices;
+using TMM;
 
 namespace OBVIBEX
 {

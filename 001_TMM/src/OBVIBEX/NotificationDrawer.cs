@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Util;
+using TMM;
 
 namespace OBVIBEX
 {

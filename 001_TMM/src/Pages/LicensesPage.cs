@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using TMM.Model.Resources;
 using TMM.Pages.Views;
 using Xamarin.Forms;
 

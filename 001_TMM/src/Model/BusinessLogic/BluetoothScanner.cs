@@ -5,6 +5,7 @@ using Android.Runtime;
 using TMM;
 using TMM.Model.Data;
 using Xamarin.Forms;
+using OBVIBEX;
 
 namespace TMM.Model.BusinessLogic
 {

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Brimeto.Ssi.Interfaces.Calibration;
 using TMM.Annotations;
-using TMM.Helpers;
 using Brimeto.Ssi.Interfaces.Gnss.Calibration;
 using Brimeto.Ssi.Interfaces.Gnss.InertialNavigation;
 using Xamarin.Forms;

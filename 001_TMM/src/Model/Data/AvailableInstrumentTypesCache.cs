@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TMM.Model.Data;
-using TMM.Resources;
 using Xamarin.Forms;
 
 namespace TMM.Model.Data

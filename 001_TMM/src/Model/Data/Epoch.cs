@@ -57,6 +57,39 @@ namespace TMM.Model.Data
         }
 
         /// <summary>
+        /// Text for saved data, read back by BuildFromSavedData.
+        /// </summary>
+        public string GetStringToSave()
+        {
+            if (IsCurrent)
+            {
+                return currentSaveText;
+            }
+            if (IsReference)
+            {
+                return referenceSaveText;
+            }
+            return epoch.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Text for the epoch field, read back by BuildfromUserInput: the reference epoch shows the
+        /// frame's reference epoch as a number, empty for frames without one.
+        /// </summary>
+        public string ToDisplayString(ReferenceFrameHelper.ReferenceFrameExt frame)
+        {
+            if (IsCurrent)
+            {
+                return currentSaveText;
+            }
+            if (IsReference)
+            {
+                return GetReferenceEpoch(frame)?.ToString(CultureInfo.CurrentUICulture) ?? string.Empty;
+            }
+            return epoch.ToString(CultureInfo.CurrentUICulture);
+        }
+
+        /// <summary>
         /// Used only by the factory methods, which set exactly one of the two flags.
         /// </summary>
         private Epoch(bool isReference, bool isCurrent)

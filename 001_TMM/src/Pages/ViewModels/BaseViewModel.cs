@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using TMM.Annotations;
 using TMM.Infrastructure;
-using TMM.Utility;
 
 namespace TMM.Pages.ViewModels
 {

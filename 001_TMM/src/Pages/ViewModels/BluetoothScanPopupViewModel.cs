@@ -6,10 +6,10 @@ using System.Text.RegularExpressions;
 using Brimeto.Ssi.Interfaces.Gnss.Satellites;
 using Xamarin.Forms;
 using TMM.Infrastructure;
-using TMM.ManagerDroid;
 using TMM.Model.BusinessLogic;
 using TMM.Pages.Views;
 using Brimeto.EMPOWER.Common.Droid;
+using OBVIBEX;
 
 namespace TMM.Pages.ViewModels
 {

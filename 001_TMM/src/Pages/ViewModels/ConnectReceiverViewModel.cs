@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using System.ComponentModel;
 using TMM.Infrastructure;
 using TMM.Model.BusinessLogic;
-using TMM.Utility;
-using TMM.ManagerDroid;
 using TMM.Pages.Views;
 using Brimeto.EMPOWER.Common.Droid;
 
@@ -43,7 +41,7 @@ namespace TMM.Pages.ViewModels
         {
             // A battery level change also affects the low flag and the panel visibility, so all
             // dependent properties are notified together.
-            if (e.PropertyName == nameof(GnssHelper.ReceiverBatteryLevel))
+            if (e.PropertyName == nameof(TPSDKHelper.ReceiverBatteryLevel))
             {
                 OnPropertyChanged(nameof(BatteryLevel));
                 OnPropertyChanged(nameof(IsExternalReceiverBatteryLow));
@@ -53,7 +51,7 @@ namespace TMM.Pages.ViewModels
 
             // The panel visibility depends on both battery and charging, so it is notified on
             // either change.
-            if (e.PropertyName == nameof(GnssHelper.ReceiverBatteryChargingLevel))
+            if (e.PropertyName == nameof(TPSDKHelper.ReceiverBatteryChargingLevel))
             {
                 OnPropertyChanged(nameof(BatteryChargingLevel));
                 OnPropertyChanged(nameof(ShouldDisplayExternalReceiverCharging));
@@ -143,7 +141,7 @@ namespace TMM.Pages.ViewModels
             {
                 // Padded to at least 8 characters so the label width does not jump as the value
                 // changes, e.g. "5%" versus "100%".
-                return string.Format("{0}%", _appModel.GnssHelper.ReceiverBatteryLevel).EnsureStringHasMinLength(8);
+                return Format.EnsureStringHasMinLength(string.Format("{0}%", _appModel.GnssHelper.ReceiverBatteryLevel), 8);
             }
         }
 
@@ -151,7 +149,7 @@ namespace TMM.Pages.ViewModels
         {
             get
             {
-                return string.Format("{0}%", _appModel.GnssHelper.ReceiverBatteryChargingLevel).EnsureStringHasMinLength(8);
+                return Format.EnsureStringHasMinLength(string.Format("{0}%", _appModel.GnssHelper.ReceiverBatteryChargingLevel), 8);
             }
         }
 

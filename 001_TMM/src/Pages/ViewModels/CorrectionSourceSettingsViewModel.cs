@@ -7,11 +7,10 @@ using System.Linq;
 using Brimeto.Licensing.Portable;
 using Brimeto.Ssi.DriverManagement.Android;
 using Brimeto.Ssi.Interfaces.Gnss;
-using TMM.Helper;
-using TMM.Interface;
 using TMM.Model;
 using TMM.Model.Data;
 using Xamarin.Forms;
+using OBVIBEX;
 
 namespace TMM.Pages.ViewModels
 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Brimeto.Ssi.DriverManagement.Android;
 using Brimeto.Ssi.Interfaces.Gnss;
 using Brimeto.Ssi.Interfaces.Subscriptions;
-using TMM.Interface;
 using TMM.Model;
 using TMM.Model.Data;
 using Xamarin.Forms;

@@ -9,9 +9,9 @@ using TMM.Infrastructure;
 using TMM.Model;
 using TMM.Model.Data;
 using TMM.Model.BusinessLogic;
-using TMM.Resources;
-using Settings = TMM.Model.Data.Settings;
+using Settings = TMM.Settings;
 using TMM.Pages.Views;
+using OBVIBEX;
 
 namespace TMM.Pages.ViewModels
 {

@@ -1,5 +1,4 @@
 using TMM.FirmwareUpdate.activity;
-using TMM.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

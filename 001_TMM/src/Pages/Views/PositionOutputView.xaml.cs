@@ -1,8 +1,8 @@
 using System;
-using TMM.Helpers;
 using Brimeto.Ssi.Gnss.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using OBVIBEX;
 
 namespace TMM.Pages.Views
 {

@@ -1,4 +1,3 @@
-using TMM.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

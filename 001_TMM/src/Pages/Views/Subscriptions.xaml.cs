@@ -47,7 +47,7 @@ namespace TMM.Pages.Views
 
             Account a = DependencyService.Get<ApplicationModel>().CurrentUserAccount;
             bool isPayg = a.GetPaygDetails() != null;
-            int daysRemaining = a.GetLicenseDaysRemaining(ApplicationID.ID);
+            int daysRemaining = a.GetLicenseDaysRemaining(Constants.ApplicationId);
             // Pay-as-you-go accounts never see the warning, whatever the day count.
             if((daysRemaining <= EXPIRY_ALL_OK) && !isPayg)
 			{
@@ -73,7 +73,7 @@ namespace TMM.Pages.Views
             }
             // The format string's argument is the day count text, e.g. 3 becomes a "3 days"-style
             // phrase.
-            return String.Format("licenseExpiryMsgFormat".Translate(), daysRemaining.DayCount());
+            return String.Format("licenseExpiryMsgFormat".Translate(), Format.DayCount(daysRemaining));
         }
     }
 }
