@@ -74,7 +74,7 @@ namespace TMM
             return double.NaN;
         }
 
-        public static string GetCalalystLicenseSku(ILicenseGroup data)
+        public static string GetCalalystLicenseSku(this ILicenseGroup data)
         {
             ILicenseInfo bestLicense = GetBestLicense(data);
             if (bestLicense is null)
@@ -83,7 +83,7 @@ namespace TMM
             return bestLicense.Source;
         }
 
-        public static string GetCalalystLicenseShortName(ILicenseGroup data)
+        public static string GetCalalystLicenseShortName(this ILicenseGroup data)
         {
             ILicenseInfo bestLicense = GetBestLicense(data);
             if (bestLicense is null)
@@ -91,7 +91,7 @@ namespace TMM
             return bestLicense.ShortName;
         }
 
-        public static string GetCalalystLicenseName(ILicenseGroup data)
+        public static string GetCalalystLicenseName(this ILicenseGroup data)
         {
             ILicenseInfo bestLicense = GetBestLicense(data);
             if (bestLicense is null)
@@ -99,17 +99,17 @@ namespace TMM
             return bestLicense.Name;
         }
 
-        public static double GetCatalystAccuracyLimit(ILicenseGroup data)
+        public static double GetCatalystAccuracyLimit(this ILicenseGroup data)
         {
             return GetCatalystAccuracyValue(data, "Accuracy", double.NaN);
         }
 
-        public static double GetCatalystBadAccuracyThreshold(ILicenseGroup data)
+        public static double GetCatalystBadAccuracyThreshold(this ILicenseGroup data)
         {
             return GetCatalystAccuracyValue(data, "BadAccuracyThreshold", 0.01);
         }
 
-        public static double GetCatalystGoodAccuracyThreshold(ILicenseGroup data)
+        public static double GetCatalystGoodAccuracyThreshold(this ILicenseGroup data)
         {
             return GetCatalystAccuracyValue(data, "GoodAccuracyThreshold", 0.001);
         }
@@ -126,7 +126,7 @@ namespace TMM
             return Math.Min(data.DaysUntilExpired(), bestLicense.DaysUntilExpired());
         }
 
-        public static DateTime GetExpiry(ILicenseGroup data)
+        public static DateTime GetExpiry(this ILicenseGroup data)
         {
             ILicenseInfo bestLicense = GetBestLicense(data);
             // With no valid license the expiry reads as the current time.
