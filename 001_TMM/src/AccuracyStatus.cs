@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using TMM.Annotations;
-using Brimeto.EMPOWER.Manager;
 using Xamarin.Forms;
 
 namespace TMM

@@ -4,10 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Brimeto.Ssi;
-using Brimeto.Licensing.Portable;
 using Brimeto.Licensing.V2;
-using Brimeto.Ssi.DriverCommon.Core.Android;
-using Brimeto.Ssi.DriverManagement.Android;
 using TMM.Model.Data.MockLocation;
 using TMM.WebSocketServer;
 using Xamarin.Forms;
@@ -20,12 +17,10 @@ using Android.Hardware;
 using Android.Locations;
 using Android.OS;
 
-using Brimeto.Ssi.DriverManagement.LicensingService;
 using AndroidX.Core.Content;
 using Android.Webkit;
 using Android.Provider;
 using Android.App;
-using Android.Text.Method;
 
 namespace TMM
 {
@@ -535,7 +530,7 @@ namespace TMM
                 else
                 {
 #pragma warning disable CS0618 // deprecated in the android api
-                    isMockLocationSetup = Settings.Secure.GetInt(OSSpecific_Android.Context.ContentResolver, Settings.Secure.MockLocation, 0) == 1;
+                    isMockLocationSetup = Android.Provider.Settings.Secure.GetInt(OSSpecific_Android.Context.ContentResolver, Android.Provider.Settings.Secure.MockLocation, 0) == 1;
 #pragma warning restore CS0618
                 }
             }

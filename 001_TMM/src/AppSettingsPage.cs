@@ -1,10 +1,6 @@
 using TMM.Pages;
-using Brimeto.Ssi.Interfaces.Connection;
 using Brimeto.Ssi.Interfaces.Corrections;
-using Brimeto.Ssi.Interfaces.Device;
-using Brimeto.Ssi.Interfaces.Controlling;
 using Xamarin.Forms;
-using Brimeto.Ssi.Interfaces.Location;
 
 namespace TMM
 {

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using static Brimeto.Ssi.Localization.Global;
 namespace TMM
 {
     public class BasePage : ContentPage

@@ -1,5 +1,4 @@
 using Brimeto.Licensing.V2;
-using Brimeto.Ssi.DriverCommon.Core.Android;
 using Android.App;
 using Android.OS;
 using Android.Runtime;
@@ -7,7 +6,6 @@ using Android.Content;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Xamarin.Auth.Presenters.XamarinAndroid;
-using Brimeto.Licensing.V2.Licensor;
 using System.Linq;
 using Android.Content.PM;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Xamarin.Forms;
-using static Brimeto.Ssi.Localization.Global;
 
 namespace TMM
 {

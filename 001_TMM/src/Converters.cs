@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Brimeto.Ssi.DriverManagement;
-using Brimeto.Ssi.Localization;
-using static Brimeto.Ssi.Localization.Global;
 namespace TMM
 {
     public class InstrumentTypeConverter : IValueConverter

@@ -22,7 +22,7 @@ public class CorrectionSourceSettingsActivity : FormsAppCompatActivity
 	protected override void OnCreate(Bundle bundle)
 	{
 		// The toolbar layout has to be set before base.OnCreate builds the Forms activity.
-		ToolbarResource = Resource.Layout.Toolbar;
+		ToolbarResource = Resource.Layout.toolbar;
 		base.OnCreate(bundle);
 		// Forms must be set up before ApplicationInstance and App are created.
 		BaseTasks.SetupLaunchingActivity(this, bundle);

@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using Android.OS;
-using Brimeto.Ssi.DriverCommon.Constant;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
@@ -26,7 +25,7 @@ public class EBubbleCalibrationActivity : FormsAppCompatActivity
 
 	protected override void OnCreate(Bundle bundle)
 	{
-		ToolbarResource = Resource.Layout.Toolbar;
+		ToolbarResource = Resource.Layout.toolbar;
 		base.OnCreate(bundle);
 
 		BaseTasks.SetupLaunchingActivity(this, bundle);

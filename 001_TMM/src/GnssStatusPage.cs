@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using TMM.Pages.Views;
-using static Brimeto.Ssi.Localization.Global;
 
 namespace TMM
 {

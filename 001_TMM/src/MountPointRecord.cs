@@ -1,5 +1,4 @@
 using System;
-using Brimeto.Ssi.DriverCommon.Core.Gnss.Corrections;
 using Xamarin.Forms;
 
 namespace TMM

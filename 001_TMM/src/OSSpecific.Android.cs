@@ -1120,7 +1120,7 @@ namespace TMM
 
         public string GetAdvertisingDeviceId()
         {
-            return Settings.Secure.GetString(Context.ContentResolver, "android_id");
+            return Android.Provider.Settings.Secure.GetString(Context.ContentResolver, "android_id");
         }
 
         public void StartMockLocationKeepAliveService()
@@ -1146,7 +1146,7 @@ namespace TMM
                 return Context.PackageManager.CanRequestPackageInstalls();
             }
 
-            return Settings.Secure.GetInt(Context.ContentResolver, "install_non_market_apps", 0) == 1;
+            return Android.Provider.Settings.Secure.GetInt(Context.ContentResolver, "install_non_market_apps", 0) == 1;
         }
 
         public long GetAPKVersion(FileInfo apk)
@@ -1668,11 +1668,11 @@ namespace TMM
             // versions read it from Global.
             if (Build.VERSION.SdkInt <= BuildVersionCodes.JellyBean)
             {
-                return Settings.Secure.GetInt(Context.ContentResolver, Settings.Secure.DevelopmentSettingsEnabled, 0) != 0;
+                return Android.Provider.Settings.Secure.GetInt(Context.ContentResolver, Android.Provider.Settings.Secure.DevelopmentSettingsEnabled, 0) != 0;
             }
             else
             {
-                return Settings.Global.GetInt(Context.ContentResolver, Settings.Global.DevelopmentSettingsEnabled, 0) != 0;
+                return Android.Provider.Settings.Global.GetInt(Context.ContentResolver, Android.Provider.Settings.Global.DevelopmentSettingsEnabled, 0) != 0;
             }
         }
 
@@ -1783,7 +1783,7 @@ namespace TMM
         /// </summary>
         public double CalculateWidth(string text, double fontSize)
         {
-            Rect bounds = new Android.Graphics.Rect();
+            Android.Graphics.Rect bounds = new Android.Graphics.Rect();
             TextView textView = new TextView(Context);
             textView.SetTextSize(Android.Util.ComplexUnitType.Pt, (float)fontSize);
             textView.Paint.GetTextBounds(text, 0, text.Length, bounds);

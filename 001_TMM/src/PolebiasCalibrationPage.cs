@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Brimeto.Ssi.Interfaces.Corrections;
-using Brimeto.Ssi.Interfaces.Device;
 using Brimeto.Ssi.Interfaces.Gnss;
 
 namespace TMM {

@@ -3,7 +3,6 @@ using Brimeto.Ssi.Interfaces.Gnss.Satellites;
 using System.Collections.Generic;
 using static TMM.ReferenceFrameHelper;
 using Brimeto.Ssi.Interfaces.Gnss.Positioning;
-using Brimeto.Ssi.Interfaces.Gnss.GnssMessages;
 using static TMM.TPSDKHelper;
 
 namespace TMM

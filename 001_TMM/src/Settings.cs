@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using TMM.Annotations;
 using TMM.Model.Data;
-using Brimeto.Ssi.GnssCommon;
 using Xamarin.Forms;
 using OBVIBEX;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Java.Net;
 using Brimeto.Licensing.V2;
 using Newtonsoft.Json.Linq;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
-using Brimeto.ITRF;
 using Brimeto.Ssi.Interfaces.Corrections;
-using Brimeto.Ssi.Interfaces.Device;
 using Brimeto.Ssi.Interfaces.Gnss;
 using Xamarin.Forms;
 

@@ -6,9 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json.Linq;
-using Brimeto.ITRF;
 using TMM.Pages;
-using Brimeto.Ssi.Interfaces.Device;
 using Brimeto.Ssi.Interfaces.Gnss.Satellites;
 using Xamarin.Forms;
 

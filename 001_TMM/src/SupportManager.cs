@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Brimeto.ITRF;
 using Plugin.Messaging;
 using Xamarin.Forms;
 

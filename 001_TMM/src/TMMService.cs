@@ -10,13 +10,9 @@ using Brimeto.Tmm;
 using TMM.Droid;
 using Xamarin.Forms;
 using Brimeto.Ssi.Interfaces.Gnss;
-using Brimeto.Ssi.DriverCommon.BusinessLogic;
-using Brimeto.Ssi.DriverCommon.Model;
-using Brimeto.EMPOWER.Common;
 using TMM.Model.ViewModel;
 using Android.Graphics;
 using TMM.Model.BusinessLogic;
-using Android.Database;
 using AndroidX.Core.App;
 using OBVIBEX;
 

@@ -13,7 +13,6 @@ using TMM.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static Android.Graphics.Path;
-using static Android.Renderscripts.ScriptIntrinsicBlend;
 using AlertDialog = Android.App.AlertDialog;
 using Color = Android.Graphics.Color;
 using Paint = Android.Graphics.Paint;

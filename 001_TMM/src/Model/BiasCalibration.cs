@@ -34,7 +34,7 @@ namespace TMM.Model
         }
         public void StartBiasCalibration()
         {
-            TelvirixLogging.LOG.I("Starting bias calibration...");
+            LOG.I("Starting bias calibration...");
             StartListeningForIMUTilt();
             var appModel = Xamarin.Forms.DependencyService.Get<ApplicationModel>();
             appModel.GnssHelper.StartBiasCalibration(
@@ -61,7 +61,7 @@ namespace TMM.Model
                 },
                 result =>
                 {   // OnCalibrationCompleted:
-                    TelvirixLogging.LOG.I($"Bias calibration finished, success: {result}");
+                    LOG.I($"Bias calibration finished, success: {result}");
                     StopListeningForIMUTilt();
                     // Only success shows an alert and waits for the user to press OK before
                     // finishing; failure finishes at once, so the failure text is never shown.

@@ -42,7 +42,7 @@ namespace TMM.Model
             }
             catch (Exception ex)
             {
-                TelvirixLogging.LOG.E($"failed to set NMEA Output: " + ex);
+                LOG.E($"failed to set NMEA Output: " + ex);
                 DependencyService.Get<IMessage>().LongAlert("Failed to set NMEA Output.");
             }
         }
@@ -88,7 +88,7 @@ namespace TMM.Model
             }
             catch (Exception ex)
             {
-                TelvirixLogging.LOG.E($"failed to set NMEA Output: " + ex);
+                LOG.E($"failed to set NMEA Output: " + ex);
                 DependencyService.Get<IMessage>().LongAlert("Failed to set NMEA Output.");
             }
         }

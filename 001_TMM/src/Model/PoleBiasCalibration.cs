@@ -4,7 +4,7 @@ using TMM.Model.BusinessLogic;
 using TMM.Model.Data;
 using Brimeto.Ssi.Interfaces.Calibration;
 using Brimeto.Ssi.Interfaces.Gnss.InertialNavigation;
-using Brimeto.Ssi.Interfaces.Gnss.MotionSensor;
+using Brimeto.Ssi.Interfaces.Gnss;
 using Xamarin.Forms;
 using static TMM.TPSDKHelper;
 

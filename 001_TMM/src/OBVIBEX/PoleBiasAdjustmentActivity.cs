@@ -1,26 +1,19 @@
-using Brimeto.ITRF.Android;
 using Android.OS;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Provider;
 
-using Android.Views.InputMethods;
 using Android.Graphics;
 using Android.Text;
-using Android.Views.Accessibility;
 
 using Xamarin.Auth;
 using Android.Runtime;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Android.Telephony;
 using Android.Content.Res;
-using Android.Text.Util;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
-using Android.InputMethodServices;
 using TMM;
 
 namespace OBVIBEX

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows.Input;
-using Brimeto.Ssi.Gnss;
 using TMM.Model.BusinessLogic;
 using TMM.Pages.Views;
 using Xamarin.Forms;

@@ -69,11 +69,11 @@ namespace BuildInfo
             // the height. The cast throws if an external-typed antenna is not an AntennaExternal.
             if (antenna.Type == AntennaType.External)
             {
-                _sensor.Simulator.SetAntenna(((AntennaExternal)antenna).ID, ((AntennaExternal)antenna).SerialNumber);
-                _sensor.Simulator.SetExternalAntennaHeight(antenna.HeightConfiguration);
+                _sensor.Simulator.SetAntennaIdentity(((AntennaExternal)antenna).ID, ((AntennaExternal)antenna).SerialNumber);
+                _sensor.Simulator.SetAntennaHeight(antenna.HeightConfiguration);
             }
             else
-                _sensor.Simulator.SetAntennaHeight(antenna.HeightConfiguration);
+                _sensor.Simulator.SetInternalAntennaHeight(antenna.HeightConfiguration);
 
             return;
         }

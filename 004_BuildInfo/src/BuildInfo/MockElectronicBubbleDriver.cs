@@ -35,7 +35,7 @@ namespace BuildInfo
         public override TiltValues GetTiltValues()
         {
             _sensor.ThrowSensorErrors();
-            return _sensor.Simulator.GetTiltValues();
+            return _sensor.Simulator.GetRandomTiltValues();
         }
 
         public override void StartStreamingTiltValues()
@@ -44,7 +44,7 @@ namespace BuildInfo
             // Passing through Stopped before Streaming makes a repeated start look like a restart
             // to state observers.
             StreamingState = StreamingState.Stopped;
-            _sensor.Simulator.GenerateTiltValues();
+            _sensor.Simulator.EnableTiltValues();
             StreamingState = StreamingState.Streaming;
         }
 
@@ -56,7 +56,7 @@ namespace BuildInfo
         {
             _sensor.ThrowSensorErrors();
             StreamingState = StreamingState.Stopped;
-            _sensor.Simulator.GenerateTiltValues();
+            _sensor.Simulator.EnableTiltValues();
             StreamingState = StreamingState.Streaming;
         }
 
@@ -64,15 +64,15 @@ namespace BuildInfo
         {
             // No sensor error is raised here, so the limit can be set even while the simulated
             // sensor is failing.
-            _sensor.Simulator.SetCalibrationAgeLimit(calibrationAgeLimit);
+            _sensor.Simulator.SetHoursLimit(calibrationAgeLimit);
         }
 
         public override CalibrationAgeInformation GetCalibrationAgeInformation()
         {
             _sensor.ThrowSensorErrors();
             return new CalibrationAgeInformation(
-                _sensor.Simulator.GetCalibrationAgeInformation(),
-                _sensor.Simulator.GetCalibrationAgeLimit());
+                _sensor.Simulator.GetCurrentTime(),
+                _sensor.Simulator.GetHoursLimit());
         }
     }
 }

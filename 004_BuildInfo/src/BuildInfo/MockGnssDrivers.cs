@@ -7,7 +7,6 @@ using Brimeto.Ssi.Driver.MockGnss;
 using Brimeto.Ssi.DriverCommon;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Satellites;
-using Brimeto.Ssi.DriverCommon.Utility;
 using Brimeto.Ssi.Interfaces;
 using Brimeto.Ssi.Interfaces.Gnss;
 using Brimeto.Ssi.Interfaces.Gnss.Positioning;
@@ -248,9 +247,9 @@ namespace BuildInfo
             // streaming state as it was.
             _sensor.ThrowSensorErrors();
             // The state passes through Starting while the simulator starts, so a failure in
-            // StartSatelliteUpdates leaves it at Starting rather than Streaming.
+            // EnableSatelliteUpdates leaves it at Starting rather than Streaming.
             CurrentStreamingState = StreamingState.Starting;
-            _sensor.Simulator.StartSatelliteUpdates();
+            _sensor.Simulator.EnableSatelliteUpdates();
             CurrentStreamingState = StreamingState.Streaming;
         }
 
@@ -263,7 +262,7 @@ namespace BuildInfo
 
             // There is no sensor error check here, unlike the other operations, so this call
             // reaches the simulator even when the sensor reports errors.
-            _sensor.Simulator.ChangeSatelliteStatus(satellite, enabled);
+            _sensor.Simulator.SetSatelliteEnabled(satellite, enabled);
         }
 
         public override void ResetSatelliteTracking()

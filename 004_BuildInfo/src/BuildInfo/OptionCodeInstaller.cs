@@ -32,7 +32,7 @@ namespace BuildInfo
                 throw new ArgumentException("Parameter must not be an empty string.", "Code");
             // Pending sensor errors surface before the simulator sees the code.
             _sensor.ThrowSensorErrors();
-            _sensor.Simulator.InstallOptionCode(code);
+            _sensor.Simulator.ApplyOptionCode(code);
         }
     }
 }

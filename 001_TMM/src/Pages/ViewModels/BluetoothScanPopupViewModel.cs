@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using TMM.Infrastructure;
 using TMM.Model.BusinessLogic;
 using TMM.Pages.Views;
-using Brimeto.EMPOWER.Common.Droid;
 using OBVIBEX;
 
 namespace TMM.Pages.ViewModels

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using TMM.Infrastructure;
 using TMM.Model.BusinessLogic;
 using TMM.Pages.Views;
-using Brimeto.EMPOWER.Common.Droid;
 
 namespace TMM.Pages.ViewModels
 {

@@ -4,8 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using Brimeto.Licensing.Portable;
-using Brimeto.Ssi.DriverManagement.Android;
 using Brimeto.Ssi.Interfaces.Gnss;
 using TMM.Model;
 using TMM.Model.Data;

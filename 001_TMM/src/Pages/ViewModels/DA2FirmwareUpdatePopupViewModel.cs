@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using TMM.Infrastructure;
 using TMM.Model.BusinessLogic;
-using Brimeto.Ssi.Logging;
 using Xamarin.Forms;
 
 namespace TMM.Pages.ViewModels

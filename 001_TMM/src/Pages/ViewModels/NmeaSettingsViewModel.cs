@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Brimeto.Ssi.DriverManagement.Android;
 using TMM.Model;
 using TMM.Model.Data;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using TelvirixLogging;
 using Xamarin.Auth;
 using Xamarin.Forms;
 using TMM.Infrastructure;

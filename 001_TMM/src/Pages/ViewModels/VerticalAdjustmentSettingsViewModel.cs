@@ -129,7 +129,7 @@ namespace TMM.Pages.ViewModels
             // Choosing any model also turns geoid use on, even when the selection is null.
             settings.IsGeoidUsed = true;
             settings.Save(appModel.CurrentUserAccount);
-            TelvirixLogging.LOG.I("Geoid configured to: " + SelectedGeoidModel?.FilePath);
+            LOG.I("Geoid configured to: " + SelectedGeoidModel?.FilePath);
         }
 
         private void RestartRtk()

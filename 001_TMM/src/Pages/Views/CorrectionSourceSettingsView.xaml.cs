@@ -1,5 +1,4 @@
 using TMM.Pages.ViewModels;
-using Brimeto.Ssi.Portable;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

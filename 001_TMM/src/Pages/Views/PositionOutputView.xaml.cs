@@ -1,5 +1,4 @@
 using System;
-using Brimeto.Ssi.Gnss.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using OBVIBEX;

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.OS.IBinder and Binder.
+// Stand-in for Mono.Android: Android.OS.IBinder and Binder.
 namespace Android.OS
 {
 	public interface IBinder

@@ -356,7 +356,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                 double latitude = double.Parse(mc[0].Groups[1].Value, CultureInfo.InvariantCulture);
                 double longitude = double.Parse(mc[0].Groups[2].Value, CultureInfo.InvariantCulture);
                 double height = double.Parse(mc[0].Groups[3].Value, CultureInfo.InvariantCulture);
-                this._Coordinates = new Coordinates(longitude, latitude, height);
+                this._Coordinates = new Coordinates(latitude, longitude, height);
 
             }
             else if ("{696C365F-3536-4538-A802-65AA0AF180CA}" != code)
@@ -468,7 +468,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
 
         public event EventHandler<SatelliteUpdateEventArgs> SatellitesUpdate;
 
-        internal void GetTrackingOptions(out double minElevation, out double maxPdop, out bool trackGPS, out bool trackGlonass, out bool trackGalileo, out bool trackBeiDou, out bool trackQZSS)
+        internal void GetSatelliteMask(out double minElevation, out double maxPdop, out bool trackGPS, out bool trackGlonass, out bool trackGalileo, out bool trackBeiDou, out bool trackQZSS)
         {
             minElevation = _MinSatAzimut;
             trackQZSS = this._TrackQZSS;
@@ -478,6 +478,15 @@ namespace Brimeto.Ssi.Driver.MockGnss
             trackGPS = this._TrackGps;
             // maxPdop is always reported as 5 and cannot be set here.
             maxPdop = 5;
+        }
+
+        internal void SetSatelliteMask(double minElevation, bool trackGPS, bool trackGlonass, bool trackGalileo, bool trackQZSS)
+        {
+            _MinSatAzimut = minElevation;
+            this._TrackGps = trackGPS;
+            this._TrackGlonass = trackGlonass;
+            this._TrackGalileo = trackGalileo;
+            this._TrackQZSS = trackQZSS;
         }
 
         /// <summary>

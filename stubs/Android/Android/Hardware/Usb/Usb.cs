@@ -1,0 +1,209 @@
+// Stand-in for Mono.Android: Android.Hardware - the USB host, the devices and accessories attached to it, and their permissions.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Host;
+
+namespace Android.Hardware
+{
+	public enum SensorStatus
+	{
+		AccuracyMedium = 2,
+	}
+}
+
+namespace Android.Hardware.Usb
+{
+	[Flags]
+	public enum UsbAddressing
+	{
+		DirOut = 0,
+		RecipientInterface = 1,
+		TypeClass = 32,
+		DirIn = 128,
+	}
+
+	public class UsbEndpoint : Java.Lang.Object
+	{
+		public UsbEndpoint(int endpointNumber, UsbAddressing direction, int maxPacketSize)
+		{
+			EndpointNumber = endpointNumber;
+			Direction = direction;
+			MaxPacketSize = maxPacketSize;
+		}
+
+		public int EndpointNumber { get; }
+		public UsbAddressing Direction { get; }
+		public int MaxPacketSize { get; }
+	}
+
+	public class UsbInterface : Java.Lang.Object
+	{
+		readonly UsbEndpoint[] endpoints;
+
+		public UsbInterface(params UsbEndpoint[] endpoints)
+		{
+			this.endpoints = endpoints;
+		}
+
+		public int EndpointCount => endpoints.Length;
+
+		public UsbEndpoint GetEndpoint(int index) => endpoints[index];
+	}
+
+	public class UsbDevice : Java.Lang.Object
+	{
+		readonly UsbInterface[] interfaces;
+
+		public UsbDevice(string deviceName, int vendorId, int productId, string productName, string serialNumber, params UsbInterface[] interfaces)
+		{
+			DeviceName = deviceName;
+			VendorId = vendorId;
+			ProductId = productId;
+			ProductName = productName;
+			SerialNumber = serialNumber;
+			this.interfaces = interfaces;
+		}
+
+		public string DeviceName { get; }
+		public int VendorId { get; }
+		public int ProductId { get; }
+		public string ProductName { get; }
+		public string SerialNumber { get; }
+		public int InterfaceCount => interfaces.Length;
+
+		public UsbInterface GetInterface(int index) => interfaces[index];
+
+		public override string ToString() => "UsbDevice[" + DeviceName + "]";
+	}
+
+	public class UsbAccessory : Java.Lang.Object
+	{
+		public UsbAccessory(string manufacturer, string model, string version, string serial)
+		{
+			Manufacturer = manufacturer;
+			Model = model;
+			Version = version;
+			Serial = serial;
+		}
+
+		public string Manufacturer { get; }
+		public string Model { get; }
+		public string Version { get; }
+		public string Serial { get; }
+	}
+
+	// An open connection. No firmware answers here, so transfers fail (-1) as with a device that does not respond.
+	public class UsbDeviceConnection : Java.Lang.Object
+	{
+		static int nextDescriptor = 100;
+		readonly HashSet<UsbInterface> claimed = new HashSet<UsbInterface>();
+
+		public int FileDescriptor { get; } = nextDescriptor++;
+
+		public bool IsOpen { get; private set; } = true;
+
+		public bool ClaimInterface(UsbInterface intf, bool force) => IsOpen && claimed.Add(intf);
+
+		public bool ReleaseInterface(UsbInterface intf) => claimed.Remove(intf);
+
+		public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int length, int timeout) => -1;
+
+		public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int offset, int length, int timeout) => -1;
+
+		public int ControlTransfer(UsbAddressing requestType, int request, int value, int index, byte[] buffer, int offset, int length, int timeout) => -1;
+
+		public void Close() => IsOpen = false;
+	}
+
+	public class UsbManager : Java.Lang.Object
+	{
+		public const string ActionUsbDeviceAttached = "android.hardware.usb.action.USB_DEVICE_ATTACHED";
+		public const string ActionUsbDeviceDetached = "android.hardware.usb.action.USB_DEVICE_DETACHED";
+		public const string ExtraAccessory = "accessory";
+		public const string ExtraDevice = "device";
+		public const string ExtraPermissionGranted = "permission";
+		internal static readonly UsbManager Instance = new UsbManager();
+		readonly Dictionary<string, UsbDevice> devices = new Dictionary<string, UsbDevice>();
+		readonly List<UsbAccessory> accessories = new List<UsbAccessory>();
+		readonly HashSet<Java.Lang.Object> permitted = new HashSet<Java.Lang.Object>();
+
+		public IDictionary<string, UsbDevice> DeviceList
+		{
+			get { lock (Phone.Sync) return new Dictionary<string, UsbDevice>(devices); }
+		}
+
+		public UsbAccessory[] GetAccessoryList()
+		{
+			lock (Phone.Sync) return accessories.Count == 0 ? null : accessories.ToArray();
+		}
+
+		// The person plugs a device or an accessory in, or pulls it out.
+		public void Attach(UsbDevice device)
+		{
+			lock (Phone.Sync) devices[device.DeviceName] = device;
+			Phone.SendBroadcast(new Intent(ActionUsbDeviceAttached).PutExtra(ExtraDevice, device));
+		}
+
+		public void Detach(UsbDevice device)
+		{
+			lock (Phone.Sync)
+			{
+				devices.Remove(device.DeviceName);
+				permitted.Remove(device);
+			}
+			Phone.SendBroadcast(new Intent(ActionUsbDeviceDetached).PutExtra(ExtraDevice, device));
+		}
+
+		public void Attach(UsbAccessory accessory)
+		{
+			lock (Phone.Sync) accessories.Add(accessory);
+		}
+
+		public void Detach(UsbAccessory accessory)
+		{
+			lock (Phone.Sync)
+			{
+				accessories.Remove(accessory);
+				permitted.Remove(accessory);
+			}
+		}
+
+		public bool HasPermission(UsbDevice device) => Permitted(device);
+
+		public bool HasPermission(UsbAccessory accessory) => Permitted(accessory);
+
+		bool Permitted(Java.Lang.Object item)
+		{
+			lock (Phone.Sync) return permitted.Contains(item);
+		}
+
+		public void RequestPermission(UsbDevice device, PendingIntent pi) => Request(device, ExtraDevice, "Allow the app to access " + device.ProductName + "?", pi);
+
+		public void RequestPermission(UsbAccessory accessory, PendingIntent pi) => Request(accessory, ExtraAccessory, "Allow the app to access " + accessory.Model + "?", pi);
+
+		// The person is asked unless already allowed; the answer comes back through the pending intent.
+		void Request(Java.Lang.Object item, string extra, string question, PendingIntent pi)
+		{
+			void Answer(bool allow)
+			{
+				if (allow)
+					lock (Phone.Sync) permitted.Add(item);
+				pi.Send(new Intent().PutExtra(extra, item).PutExtra(ExtraPermissionGranted, allow));
+			}
+			if (Permitted(item))
+				Answer(true);
+			else
+				Phone.AddPrompt(question, Answer);
+		}
+
+		public UsbDeviceConnection OpenDevice(UsbDevice device)
+		{
+			if (!Permitted(device))
+				throw new Java.Lang.SecurityException("User has not given permission to device " + device);
+			lock (Phone.Sync) return devices.ContainsKey(device.DeviceName) ? new UsbDeviceConnection() : null;
+		}
+	}
+}
