@@ -1,4 +1,5 @@
 using Brimeto.Licensing.V2;
+using Brimeto.Ssi.DriverCommon.Core.Android;
 using Android.App;
 using Android.OS;
 using Android.Runtime;

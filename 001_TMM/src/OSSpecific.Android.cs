@@ -1017,6 +1017,14 @@ namespace TMM
             }
         }
 
+        public bool ShouldShowPermissionRationale
+        {
+            get
+            {
+                return criticalPermissions.Any(x => Activity.ShouldShowRequestPermissionRationale(x));
+            }
+        }
+
         /// <summary>
         /// The flag is cleared by OnRequestPermissionsResult or OnActivityResult with the same
         /// request code.

@@ -19,7 +19,7 @@ namespace Android
 	{
 		public static class Drawable
 		{
-			public const int BottomBar = 17301504;
+			public const int BottomBar = 17301658;
 		}
 
 		public static class Id

@@ -53,6 +53,8 @@ namespace Android.App
 
 		public void RequestPermissions(string[] permissions, int requestCode) => Phone.RequestPermissions(this, permissions, requestCode);
 
+		public bool ShouldShowRequestPermissionRationale(string permission) => Phone.ShouldShowRationale(permission);
+
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
 		{
 		}

@@ -14,22 +14,18 @@ namespace Android.App
 
 	public sealed class PendingIntent : Java.Lang.Object
 	{
-		readonly Context context;
 		readonly Intent[] intents;
 		readonly bool broadcast;
 
-		PendingIntent(Context context, bool broadcast, params Intent[] intents)
+		internal PendingIntent(bool broadcast, params Intent[] intents)
 		{
-			this.context = context;
 			this.broadcast = broadcast;
 			this.intents = intents;
 		}
 
-		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, false, intent);
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(false, intent);
 
-		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, true, intent);
-
-		internal static PendingIntent GetActivities(Context context, Intent[] intents) => new PendingIntent(context, false, intents);
+		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(true, intent);
 
 		public void Send() => Send(null);
 
@@ -73,6 +69,6 @@ namespace Android.App
 			return this;
 		}
 
-		public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags) => PendingIntent.GetActivities(context, intents.ToArray());
+		public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags) => new PendingIntent(false, intents.ToArray());
 	}
 }

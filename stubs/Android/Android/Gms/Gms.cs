@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
-using Android.Gms.Common;
 using Android.Gms.Common.Apis;
 using Android.Host;
 using Android.Locations;

@@ -79,7 +79,7 @@ namespace Android.Host
 		}
 
 		// What the device and its person have set up.
-		public static string PackageName { get; set; } = "com.brimeto.tmm";
+		public static string PackageName { get; set; } = "com.brimeto.brimetomobilemanager";
 		public static int Uid { get; set; } = 10100;
 		public static string MockLocationApp { get; set; }
 		public static bool NetworkConnected { get; set; } = true;
@@ -91,6 +91,8 @@ namespace Android.Host
 		{
 			Manifest.Permission.Internet, Manifest.Permission.AccessNetworkState, Manifest.Permission.Bluetooth, Manifest.Permission.WakeLock,
 		};
+		// Permissions the person has turned down once: the app should then explain why it asks.
+		public static readonly HashSet<string> DeniedPermissions = new HashSet<string>();
 		public static readonly HashSet<string> BatteryOptimizationExempt = new HashSet<string>();
 		public static readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
 		public static readonly Dictionary<string, string> SystemProperties = new Dictionary<string, string>();
@@ -327,10 +329,14 @@ namespace Android.Host
 			}
 			Add(PromptList, new Prompt("Allow the app to " + string.Join(", ", missing) + "?", allow =>
 			{
-				if (allow)
-					lock (Sync) GrantedPermissions.UnionWith(missing);
+				lock (Sync) (allow ? GrantedPermissions : DeniedPermissions).UnionWith(missing);
 				Deliver();
 			}));
+		}
+
+		internal static bool ShouldShowRationale(string permission)
+		{
+			lock (Sync) return !GrantedPermissions.Contains(permission) && DeniedPermissions.Contains(permission);
 		}
 
 		internal static Permission CheckPermission(string permission)

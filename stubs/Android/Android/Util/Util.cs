@@ -6,6 +6,7 @@ namespace Android.Util
 	public enum ComplexUnitType
 	{
 		Dip = 1,
+		Sp = 2,
 		Pt = 3,
 	}
 
@@ -27,6 +28,7 @@ namespace Android.Util
 			switch (unit)
 			{
 				case ComplexUnitType.Dip: return value * metrics.Density;
+				case ComplexUnitType.Sp: return value * metrics.ScaledDensity;
 				case ComplexUnitType.Pt: return value * metrics.Xdpi / 72;
 				default: return value;
 			}

@@ -61,6 +61,9 @@ namespace Android.Graphics.Drawables
 
 	public sealed class Icon : Java.Lang.Object
 	{
+		public Bitmap Bitmap { get; private set; }
+
+		public static Icon CreateWithBitmap(Bitmap bits) => new Icon { Bitmap = bits };
 	}
 }
 

@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android: Android.Hardware - the USB host, the devices and accessories attached to it, and their permissions.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Host;

@@ -1,0 +1,11 @@
+using Brimeto.Ssi.Connection;
+
+namespace TMM.Ssi.InterfaceManager
+{
+    /// <summary>
+    /// The link to a receiver built into the device, over its onboard serial port.
+    /// </summary>
+    public class OnboardSerialCommunicator : ICommunicator
+    {
+    }
+}
