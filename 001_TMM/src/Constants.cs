@@ -60,6 +60,13 @@ namespace TMM
         const string API_SECRET_PRE = "<production-api-secret>";
         const string REDIRECT_URI_PRE = "https://catalyst.example/loginsuccess.html";
 
+        // When TMM_SERVER_URL is set (e.g. http://127.0.0.1:8085), a server URL goes to that base instead, keeping its path.
+        internal static string ServerUrl(string url)
+        {
+            var server = Environment.GetEnvironmentVariable("TMM_SERVER_URL");
+            return string.IsNullOrEmpty(server) ? url : server.TrimEnd('/') + url.Substring(url.IndexOf('/', url.IndexOf("//") + 2));
+        }
+
         // getters
         public static string RedirectUrl()
         {        
@@ -77,41 +84,41 @@ namespace TMM
 
         public static string TokenServerUrl()
         {
-            return Account.SelectEndpoint(TOKEN_SERVER_URL_DEV, TOKEN_SERVER_URL_STG, TOKEN_SERVER_URL_PRE, TOKEN_SERVER_URL);
+            return ServerUrl(Account.SelectEndpoint(TOKEN_SERVER_URL_DEV, TOKEN_SERVER_URL_STG, TOKEN_SERVER_URL_PRE, TOKEN_SERVER_URL));
         }
 
         public static string AuthorizationServerUrl(bool brimetoIdentity=false)
         {
             if (brimetoIdentity)
             {
-                return Account.SelectEndpoint(AUTHORIZATION_SERVER_URL_DEV_TID, AUTHORIZATION_SERVER_URL_STG_TID, AUTHORIZATION_SERVER_URL_PRE_TID, AUTHORIZATION_SERVER_URL_TID);
+                return ServerUrl(Account.SelectEndpoint(AUTHORIZATION_SERVER_URL_DEV_TID, AUTHORIZATION_SERVER_URL_STG_TID, AUTHORIZATION_SERVER_URL_PRE_TID, AUTHORIZATION_SERVER_URL_TID));
             }
-            return Account.SelectEndpoint(AUTHORIZATION_SERVER_URL_DEV, AUTHORIZATION_SERVER_URL_STG, AUTHORIZATION_SERVER_URL_PRE, AUTHORIZATION_SERVER_URL);
+            return ServerUrl(Account.SelectEndpoint(AUTHORIZATION_SERVER_URL_DEV, AUTHORIZATION_SERVER_URL_STG, AUTHORIZATION_SERVER_URL_PRE, AUTHORIZATION_SERVER_URL));
         }
 
         public static string BrimetoGetLicenseReportUrl()
         {
-            return Account.SelectEndpoint(BRIMETO_GET_LICENSE_REPORT_URL_DEV, BRIMETO_GET_LICENSE_REPORT_URL_STG, BRIMETO_GET_LICENSE_REPORT_URL_PRE, BRIMETO_GET_LICENSE_REPORT_URL);
+            return ServerUrl(Account.SelectEndpoint(BRIMETO_GET_LICENSE_REPORT_URL_DEV, BRIMETO_GET_LICENSE_REPORT_URL_STG, BRIMETO_GET_LICENSE_REPORT_URL_PRE, BRIMETO_GET_LICENSE_REPORT_URL));
         }
 
         public static string CatalystCounterUrl()
         {
-            return Account.SelectEndpoint(CATALYST_COUNTER_URL_DEV, CATALYST_COUNTER_URL_STG, CATALYST_COUNTER_URL_PRE, CATALYST_COUNTER_URL);
+            return ServerUrl(Account.SelectEndpoint(CATALYST_COUNTER_URL_DEV, CATALYST_COUNTER_URL_STG, CATALYST_COUNTER_URL_PRE, CATALYST_COUNTER_URL));
         }
 
         public static string PutDemoSkuUrl()
         {
-            return Account.SelectEndpoint(PUT_DEMO_SKU_URL_DEV, PUT_DEMO_SKU_URL_STG, PUT_DEMO_SKU_URL_PRE, PUT_DEMO_SKU_URL);
+            return ServerUrl(Account.SelectEndpoint(PUT_DEMO_SKU_URL_DEV, PUT_DEMO_SKU_URL_STG, PUT_DEMO_SKU_URL_PRE, PUT_DEMO_SKU_URL));
         }
 
         public static string GetListPaygClaimsUrl()
         {
-            return Account.SelectEndpoint(GET_LIST_CLAIM_URL_DEV, GET_LIST_CLAIM_URL_STG, GET_LIST_CLAIM_URL_PRE, GET_LIST_CLAIM_URL);
+            return ServerUrl(Account.SelectEndpoint(GET_LIST_CLAIM_URL_DEV, GET_LIST_CLAIM_URL_STG, GET_LIST_CLAIM_URL_PRE, GET_LIST_CLAIM_URL));
         }
 
         public static string GetMakeClaimUrl()
         {
-            return Account.SelectEndpoint(GET_MAKE_CLAIM_URL_DEV, GET_MAKE_CLAIM_URL_STG, GET_MAKE_CLAIM_URL_PRE, GET_MAKE_CLAIM_URL);
+            return ServerUrl(Account.SelectEndpoint(GET_MAKE_CLAIM_URL_DEV, GET_MAKE_CLAIM_URL_STG, GET_MAKE_CLAIM_URL_PRE, GET_MAKE_CLAIM_URL));
         }
     }
 }

@@ -65,7 +65,7 @@ namespace TMM
                 string eula;
                 using (WebClient client = new WebClient())
                 {
-                    eula = client.DownloadString("https://legal.example/eula");
+                    eula = client.DownloadString(Constants.ServerUrl("https://legal.example/eula"));
                 }
 
                 // Remove HTML styling that makes the text appear too large to fit on one page

@@ -19,6 +19,7 @@ namespace TMM
             DependencyService.Register<AppController>();
             DependencyService.Register<InstallHelper>();
             DependencyService.Register<ApplicationModel>();
+            RegisterReceiver(new TMMInternalBroadcastReceiver(), TMMInternalBroadcastReceiver.CreateIntentFilter());
         }
 
         public void StartOnDemandTimer()

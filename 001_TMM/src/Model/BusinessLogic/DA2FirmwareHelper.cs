@@ -23,9 +23,9 @@ namespace TMM.Model.BusinessLogic
         {
             if (DependencyService.Get<Settings>().UsedServerType == "Staging")
             {
-                return FirmwareStgURL + filename;
+                return Constants.ServerUrl(FirmwareStgURL + filename);
             }
-            return FirmwareURL + filename;
+            return Constants.ServerUrl(FirmwareURL + filename);
         }
         /// <summary>
         /// Throttle state: evaluations run at most once every 10 seconds unless the connection

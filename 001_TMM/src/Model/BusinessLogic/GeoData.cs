@@ -22,8 +22,8 @@ namespace TMM.Model.BusinessLogic
     {
         private const string coordinateSystemFilename = "CoordSystemDatabase.xml";
         private const string defaultGeoidFilename = "ww15mgh.ggf";
-        private const string fileUrl = "https://api.brimeto.com:443/t/brimeto.com/coordinates/1.0/coordinatesystems/geodataFiles";
-        private const string fileSizeUrl = "https://api.brimeto.com:443/t/brimeto.com/coordinates/1.0/coordinatesystems/geodataFiles/size";
+        private static string fileUrl => Constants.ServerUrl("https://api.brimeto.com:443/t/brimeto.com/coordinates/1.0/coordinatesystems/geodataFiles");
+        private static string fileSizeUrl => Constants.ServerUrl("https://api.brimeto.com:443/t/brimeto.com/coordinates/1.0/coordinatesystems/geodataFiles/size");
         public const string HASH_EXTENSION = ".md5";
         
         private static readonly object geoidModelCacheAccess = new object();
