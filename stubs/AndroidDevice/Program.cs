@@ -14,6 +14,8 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Host;
 using Rg.Plugins.Popup.Services;
+using Xamarin.Auth;
+using Xamarin.Auth.Presenters;
 using Xamarin.Forms;
 
 namespace AndroidDevice
@@ -25,6 +27,9 @@ namespace AndroidDevice
 		static int toastsShown, crashesShown;
 		static readonly Dictionary<int, string> notificationsShown = new Dictionary<int, string>();
 		static readonly List<Activity> callers = new List<Activity>();
+		// The sign-in screen the app's login opened (Xamarin.Auth shows a browser page there), and the user name typed into it.
+		static Authenticator signIn;
+		static string signInName = "";
 
 		// What the person asked for is not on the screen.
 		class Miss : Exception
@@ -42,6 +47,13 @@ namespace AndroidDevice
 		{
 			lock (Phone.Sync)
 				Phone.Packages.Installed[CallerPackage] = new PackageInfo { PackageName = CallerPackage, VersionName = "1.0", LongVersionCode = 1 };
+			using var servers = Servers.Server.Start();
+			Environment.SetEnvironmentVariable("TMM_SERVER_URL", servers.Url);
+			OAuthLoginPresenter.SignIn = authenticator =>
+			{
+				signInName = "";
+				signIn = authenticator;
+			};
 			Do(() =>
 			{
 				Phone.Boot(new TMM.TMMApp());
@@ -89,6 +101,7 @@ namespace AndroidDevice
 			{
 				case "screen": Console.Write(Phone.Send(Screen)); break;
 				case "tap": Tap(rest); break;
+				case "type" when signIn != null && words.Length > 1 && Same(words[0], "user"): signInName = string.Join(" ", words.Skip(1)); break;
 				case "type": Phone.Send(() => Type(words)); break;
 				case "toggle": Phone.Send(() => Toggle(rest)); break;
 				case "pick": Phone.Send(() => Pick(words)); break;
@@ -96,8 +109,9 @@ namespace AndroidDevice
 				case "back": Back(); break;
 				case "allow": case "deny": Answer(name == "allow"); break;
 				case "intent": Launch(rest); break;
-				case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); break;
-				default: throw new Miss("commands: screen, tap TEXT, type FIELD TEXT, toggle TEXT, pick PICKER ITEM, menu, back, allow, deny, intent ACTION key=value ..., wait SECONDS, quit");
+				case "network" when rest == "on" || rest == "off": Phone.NetworkConnected = rest == "on"; break;
+				case "wait" when double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds): Thread.Sleep(TimeSpan.FromSeconds(seconds)); break;
+				default: throw new Miss("commands: screen, tap TEXT, type FIELD TEXT (type user NAME on the sign-in page), toggle TEXT, pick PICKER ITEM, menu, back, allow, deny, intent ACTION key=value ..., network on|off, wait SECONDS, quit");
 			}
 		}
 
@@ -155,7 +169,7 @@ namespace AndroidDevice
 				switch (page)
 				{
 					case NavigationPage n: page = n.CurrentPage; break;
-					case MasterDetailPage m: page = m.IsPresented ? m.Master : m.Detail; break;
+					case FlyoutPage m: page = m.IsPresented ? m.Flyout : m.Detail; break;
 					case TabbedPage t when string.IsNullOrEmpty(t.Title) && t.CurrentPage != null: page = t.CurrentPage; break;
 					default: return page?.Title;
 				}
@@ -173,7 +187,7 @@ namespace AndroidDevice
 				switch (e)
 				{
 					case NavigationPage n: Walk(n.CurrentPage); return;
-					case MasterDetailPage m: Walk(m.IsPresented ? m.Master : m.Detail); return;
+					case FlyoutPage m: Walk(m.IsPresented ? m.Flyout : m.Detail); return;
 					case TabbedPage t:
 						items.AddRange(t.Children.Select(p => new Tab(t, p)));
 						Walk(t.CurrentPage);
@@ -192,13 +206,8 @@ namespace AndroidDevice
 			return items;
 		}
 
-		static string CellText(Cell cell) => cell switch
-		{
-			TextCell t => string.Join(" | ", new[] { t.Text, t.Detail }.Where(s => !string.IsNullOrEmpty(s))),
-			SwitchCell s => s.Text + ": " + (s.On ? "on" : "off"),
-			ViewCell v => string.Join(" | ", Items(v.View).Select(Value).Where(s => !string.IsNullOrWhiteSpace(s))),
-			_ => "",
-		};
+		static string CellText(Cell cell) =>
+			cell is ViewCell v ? string.Join(" | ", Items(v.View).Select(Value).Where(s => !string.IsNullOrWhiteSpace(s))) : "";
 
 		static string Text(View view) => view switch
 		{
@@ -216,7 +225,7 @@ namespace AndroidDevice
 			Button b => b.Text,
 			Entry e => e.IsPassword ? new string('*', e.Text?.Length ?? 0) : e.Text,
 			Switch s => s.IsToggled ? "on" : "off",
-			Picker p => p.SelectedItem?.ToString(),
+			Picker p => p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : null,
 			_ => null,
 		};
 
@@ -228,16 +237,18 @@ namespace AndroidDevice
 				case Row r: return "row: " + r.Text;
 				case Button b: return "button: " + b.Text + (b.IsEnabled ? "" : " (disabled)");
 				case Label l when !string.IsNullOrWhiteSpace(Text(l)): return (Tapper(l).Tap != null ? "link: " : "label: ") + Text(l);
-				case Image i when Tapper(i).Tap != null: return "icon: " + Text(i);
-				case Entry e: return $"entry {Hint(e)}: \"{Value(e)}\"" + (e.IsReadOnly || !e.IsEnabled ? " (read-only)" : "");
-				case Switch s: return $"switch {Near(s, items)}: {Value(s)}" + (s.IsEnabled ? "" : " (disabled)");
-				case Picker p: return $"picker {p.Title ?? Near(p, items)}: {Value(p) ?? "-"} (of {string.Join(", ", p.Items)})";
+				case Image i when Taps(i) != null: return "icon: " + Text(i);
+				case Entry e: return Named("entry", Hint(e)) + $": \"{Value(e)}\"" + (e.IsReadOnly || !e.IsEnabled ? " (read-only)" : "");
+				case Switch s: return Named("switch", Near(s, items)) + ": " + Value(s) + (s.IsEnabled ? "" : " (disabled)");
+				case Picker p: return Named("picker", p.Title ?? Near(p, items)) + $": {Value(p) ?? "-"} (of {string.Join(", ", p.Items)})";
 				case ActivityIndicator a when a.IsRunning: return "busy...";
 				case ProgressBar p: return $"progress: {p.Progress:P0}";
 				case WebView w: return "web: " + Web(w.Source);
 				default: return null;
 			}
 		}
+
+		static string Named(string kind, string name) => string.IsNullOrWhiteSpace(name) ? kind : kind + " " + name;
 
 		static string Web(WebViewSource source)
 		{
@@ -252,7 +263,7 @@ namespace AndroidDevice
 		{
 			var items = Items(root);
 			foreach (var line in items.Select(i => Line(i, items)).Where(l => l != null))
-				sb.AppendLine(indent + line);
+				sb.AppendLine(indent + Regex.Replace(line.Trim(), "\\s*\\n\\s*", " / "));
 		}
 
 		static string Screen()
@@ -263,7 +274,7 @@ namespace AndroidDevice
 			else
 			{
 				var page = Page();
-				sb.AppendLine("# " + Title(page));
+				sb.AppendLine(("# " + Title(page)).TrimEnd());
 				Print(sb, page, "");
 				foreach (var popup in PopupNavigation.Instance.PopupStack)
 				{
@@ -278,10 +289,12 @@ namespace AndroidDevice
 				sb.AppendLine("dialog: " + string.Join(": ", new[] { alert?.Title, alert?.Message }.Where(s => !string.IsNullOrEmpty(s)))
 					+ string.Concat(alert?.Items.Select(s => " (" + s + ")") ?? new string[0]) + string.Concat(buttons));
 			}
+			if (signIn != null)
+				sb.AppendLine($"sign-in: entry user: \"{signInName}\" [Sign in] (back)");
 			foreach (var prompt in Phone.Prompts)
 				sb.AppendLine("prompt: " + prompt.Text + " [allow] [deny]");
 			foreach (var outside in Phone.OutsideActivities)
-				sb.AppendLine("other app: " + outside.Intent + " [allow] [deny] (back)");
+				sb.AppendLine($"other app: {outside.Intent.Action} {outside.Intent.Data} [allow] [deny] (back)");
 			return sb.ToString();
 		}
 
@@ -310,6 +323,11 @@ namespace AndroidDevice
 
 		static void Tap(string text)
 		{
+			if (signIn != null && Same(text, "Sign in"))
+			{
+				SignIn();
+				return;
+			}
 			if (Phone.Dialogs.LastOrDefault() is Dialog dialog)
 			{
 				var alert = dialog as AlertDialog;
@@ -396,11 +414,6 @@ namespace AndroidDevice
 		static void Toggle(string text)
 		{
 			var items = Items(Layer());
-			if (items.OfType<Row>().FirstOrDefault(r => r.Cell is SwitchCell s && Same(s.Text, text))?.Cell is SwitchCell cell)
-			{
-				cell.On = !cell.On;
-				return;
-			}
 			var toggle = items.OfType<Switch>().FirstOrDefault(s => Same(Near(s, items), text)) ?? throw new Miss($"no switch by '{text}'");
 			if (!toggle.IsEnabled)
 				throw new Miss($"the switch '{text}' is disabled");
@@ -419,7 +432,7 @@ namespace AndroidDevice
 		{
 			for (var page = Page(); page != null; page = (page as NavigationPage)?.CurrentPage)
 			{
-				if (page is MasterDetailPage menu)
+				if (page is FlyoutPage menu)
 				{
 					menu.IsPresented = true;
 					return;
@@ -431,7 +444,9 @@ namespace AndroidDevice
 		// Back closes what is in front: a dialog, a permission prompt, another app, the open menu; else it goes to the app's activity.
 		static void Back()
 		{
-			if (Phone.Dialogs.LastOrDefault() is Dialog dialog)
+			if (signIn != null)
+				Phone.Send(() => TakeSignIn().OnCancelled());
+			else if (Phone.Dialogs.LastOrDefault() is Dialog dialog)
 				dialog.Cancel();
 			else if (Phone.Prompts.LastOrDefault() is Prompt prompt)
 				prompt.Answer(false);
@@ -443,10 +458,37 @@ namespace AndroidDevice
 
 		static bool CloseMenu()
 		{
-			if (!(Page() is MasterDetailPage { IsPresented: true } menu))
+			if (!(Page() is FlyoutPage { IsPresented: true } menu))
 				return false;
 			menu.IsPresented = false;
 			return true;
+		}
+
+		static Authenticator TakeSignIn()
+		{
+			var taken = signIn;
+			signIn = null;
+			return taken;
+		}
+
+		// The sign-in page asks the identity server for the typed user's tokens and hands them to the app's login.
+		static void SignIn()
+		{
+			var authenticator = TakeSignIn();
+			using var http = new System.Net.Http.HttpClient();
+			var form = new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = signInName });
+			var response = http.PostAsync(Environment.GetEnvironmentVariable("TMM_SERVER_URL") + "/token", form).Result;
+			if (!response.IsSuccessStatusCode)
+			{
+				Phone.Send(() =>
+				{
+					authenticator.OnError("Sign-in failed: " + (int)response.StatusCode);
+					authenticator.OnCancelled();
+				});
+				return;
+			}
+			var tokens = Newtonsoft.Json.Linq.JObject.Parse(response.Content.ReadAsStringAsync().Result).Properties().ToDictionary(p => p.Name, p => p.Value.ToString());
+			Phone.Send(() => authenticator.OnSucceeded(new Xamarin.Auth.Account(tokens)));
 		}
 
 		// The oldest permission prompt, else the oldest other app (a system screen such as "turn Bluetooth on"), is answered.

@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace TMM.Tests
+{
+	// The device sessions start the servers on their fixed ports, so they run one at a time.
+	[CollectionDefinition("Device", DisableParallelization = true)]
+	public class DeviceCollection
+	{
+	}
+
+	/// <summary>
+	/// Runs the README's start command (the device program) on a new device with fresh storage,
+	/// types the person's commands and returns what the device printed.
+	/// </summary>
+	static class DeviceSession
+	{
+		public static string Run(params string[] commands)
+		{
+			var storage = Directory.CreateTempSubdirectory("device");
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "AndroidDevice.dll"))
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+			};
+			start.Environment["TMPDIR"] = storage.FullName;
+			using var device = Process.Start(start);
+			var error = device.StandardError.ReadToEndAsync();
+			foreach (var command in commands)
+				device.StandardInput.WriteLine(command);
+			device.StandardInput.WriteLine("quit");
+			var output = device.StandardOutput.ReadToEnd();
+			Assert.True(device.WaitForExit(120000), "the device did not quit");
+			Assert.DoesNotContain("crash:", output);
+			storage.Delete(true);
+			return output + error.Result;
+		}
+
+		/// <summary>
+		/// The screen printed by the last "screen" command.
+		/// </summary>
+		public static string LastScreen(string output) => output.Substring(output.LastIndexOf("> screen", StringComparison.Ordinal));
+	}
+}

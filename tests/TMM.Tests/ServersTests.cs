@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Android.Host;
+using Newtonsoft.Json.Linq;
+using Servers;
+using TMM.Model.BusinessLogic;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TMM.Tests
+{
+	// MountPointTable.accountError is shared: the caster test runs apart from the other MountPointTable tests.
+	[Collection("MountPointTable")]
+	public class ServersTests
+	{
+		static readonly Server server = Server.Start(0, 0);
+
+		// The app's process as TMMApp.OnCreate sets it up, on this test's own storage, pointed at the local servers.
+		static ServersTests()
+		{
+			Environment.SetEnvironmentVariable("TMM_SERVER_URL", server.Url);
+			Phone.StorageRoot = Directory.CreateTempSubdirectory().FullName;
+			Forms.Init(null, null);
+			OSSpecific_Android.Context = Phone.Application;
+			DependencyService.Register<AppController>();
+			DependencyService.Register<InstallHelper>();
+			DependencyService.Register<ApplicationModel>();
+		}
+
+		// What the device's sign-in screen does with the typed name: the name is the OAuth code at the app's token URL.
+		static JObject SignIn(string userName)
+		{
+			var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = userName });
+			var reply = new HttpClient().PostAsync(Constants.TokenServerUrl(), form).Result;
+			return JObject.Parse(reply.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+		}
+
+		// The account LoginManager makes from the tokens, made the app's current one.
+		static Account CurrentAccount(JObject tokens, string accessToken = null)
+		{
+			var account = new Account(accessToken ?? (string)tokens["access_token"], (string)tokens["refresh_token"], (string)tokens["id_token"]);
+			DependencyService.Get<ApplicationModel>().SetAccount(account);
+			return account;
+		}
+
+		[Fact]
+		public void SignInGivesALoggedInAccountWithTheUsersName()
+		{
+			var account = CurrentAccount(SignIn("Anna Nowak"));
+
+			Assert.True(account.IsLoggedIn());
+			Assert.Equal("Anna Nowak", account.AccountName);
+			Assert.Equal("Anna Nowak", account.FirstnameLastname);
+			Assert.Equal(account.AccountTID, CurrentAccount(SignIn("Anna Nowak")).AccountTID);
+		}
+
+		[Fact]
+		public void LicenceDownloadIsRefusedAndLeavesNoLicence()
+		{
+			var account = CurrentAccount(SignIn("Jan Kowalski"));
+
+			Assert.Equal(ActivityResultCode.Cancelled, account.DownloadLicense(Constants.ApplicationId));
+			Assert.Equal(-1, account.GetLicenseDaysRemaining(Constants.ApplicationId));
+			Assert.Equal("failedToGetLicenseFromServer".Translate(), account.GetLicenseNotes(Constants.ApplicationId));
+		}
+
+		[Fact]
+		public void RefreshReplacesADeadAccessTokenAndAUsedRefreshTokenIsRefused()
+		{
+			var model = DependencyService.Get<ApplicationModel>();
+			var tokens = SignIn("Ewa Lis");
+			var account = CurrentAccount(tokens, "expired");
+			Assert.Equal(HttpStatusCode.Unauthorized, account.PostLevelRequest(""));
+
+			Assert.True(model.RefreshUserToken(Constants.ApplicationId, out var message), message);
+			Assert.Equal(HttpStatusCode.NoContent, account.PostLevelRequest(""));
+
+			CurrentAccount(tokens);
+			Assert.False(model.RefreshUserToken(Constants.ApplicationId, out message));
+			Assert.Equal("Refresh failed.", message);
+		}
+
+		[Fact]
+		public void BillingListsNoPoolUntilATestPays()
+		{
+			CurrentAccount(SignIn("Piotr Zielinski"));
+			Assert.Empty(PayAsYouGo.AvailablePaygClaims(1));
+
+			Server.PayForTest("Piotr Zielinski", 7, "Field crew", 600, "CAT-PAYG");
+			var claim = Assert.Single(PayAsYouGo.AvailablePaygClaims(1));
+			Assert.Equal((7, "Field crew", 600, "CAT-PAYG"), (claim.Id, claim.Name, claim.Quantity, claim.Sku));
+		}
+
+		[Theory]
+		[InlineData(NtripCaster.Password, new[] { "DEMO_WAW", "DEMO_MUC" }, "")]
+		[InlineData("wrong", new string[0], "Authorization error")]
+		public void CasterListsItsMountPointsToItsAccountOnly(string password, string[] mountPoints, string accountError)
+		{
+			var records = MountPointTable.RetrieveMountPointList("127.0.0.1", server.NtripPort, NtripCaster.User, password);
+
+			Assert.Equal(mountPoints, records.Select(x => x.MountPointName));
+			Assert.Equal(accountError, MountPointTable.accountError);
+		}
+	}
+}
