@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -20,7 +21,7 @@ using Xamarin.Forms;
 
 namespace AndroidDevice
 {
-	static class Program
+	public static class Program
 	{
 		// Another app installed on the device: it calls the app's intent activities.
 		const string CallerPackage = "com.example.caller";
@@ -43,36 +44,60 @@ namespace AndroidDevice
 		record Row(ListView List, int Index, Cell Cell, string Text);
 		record Tab(TabbedPage Pages, Page Page);
 
+		// What the device prints for the person.
+		static TextWriter output = Console.Out;
+
 		static void Main()
+		{
+			using var servers = Start(Servers.Server.HttpPort, Servers.Server.CasterPort);
+			string line;
+			while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+				Console.Write(Run(line));
+			Environment.Exit(0);
+		}
+
+		/// <summary>
+		/// Starts the servers, points the app at them, boots the app's process and launches its MainLauncher activity.
+		/// </summary>
+		public static Servers.Server Start(int httpPort, int casterPort)
 		{
 			lock (Phone.Sync)
 				Phone.Packages.Installed[CallerPackage] = new PackageInfo { PackageName = CallerPackage, VersionName = "1.0", LongVersionCode = 1 };
-			using var servers = Servers.Server.Start();
+			var servers = Servers.Server.Start(httpPort, casterPort);
 			Environment.SetEnvironmentVariable("TMM_SERVER_URL", servers.Url);
 			OAuthLoginPresenter.SignIn = authenticator =>
 			{
 				signInName = "";
 				signIn = authenticator;
 			};
-			Do(() =>
+			Console.Write(Capture(() =>
 			{
 				Phone.Boot(new TMM.TMMApp());
 				var launcher = typeof(TMM.TMMApp).Assembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 				Phone.Launch(new Intent(Phone.Application, launcher), null);
-			});
-			string line;
-			while ((line = Console.ReadLine()) != null)
-			{
-				line = line.Trim();
-				if (line.Length == 0)
-					continue;
-				Console.WriteLine("> " + line);
-				var name = line.Split(' ')[0];
-				if (name == "quit")
-					break;
-				Do(() => Command(name, line.Substring(name.Length).Trim()));
-			}
-			Environment.Exit(0);
+			}));
+			return servers;
+		}
+
+		/// <summary>
+		/// Carries out one command line of the person's and returns what the device prints for it.
+		/// </summary>
+		public static string Run(string line)
+		{
+			line = line.Trim();
+			if (line.Length == 0)
+				return "";
+			var name = line.Split(' ')[0];
+			return "> " + line + Environment.NewLine + Capture(() => Command(name, line.Substring(name.Length).Trim()));
+		}
+
+		static string Capture(Action action)
+		{
+			var text = new StringWriter();
+			output = text;
+			Do(action);
+			output = Console.Out;
+			return text.ToString();
 		}
 
 		static void Do(Action action)
@@ -83,14 +108,14 @@ namespace AndroidDevice
 			}
 			catch (Miss e)
 			{
-				Console.WriteLine("? " + e.Message);
+				output.WriteLine("? " + e.Message);
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("crash: " + Crash(e is TargetInvocationException ? e.InnerException : e));
+				output.WriteLine("crash: " + Crash(e is TargetInvocationException ? e.InnerException : e));
 			}
 			if (!Task.Run(Phone.WaitIdle).Wait(TimeSpan.FromSeconds(30)))
-				Console.WriteLine("! the app is not responding");
+				output.WriteLine("! the app is not responding");
 			Report();
 		}
 
@@ -99,7 +124,7 @@ namespace AndroidDevice
 			var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			switch (name)
 			{
-				case "screen": Console.Write(Phone.Send(Screen)); break;
+				case "screen": output.Write(Phone.Send(Screen)); break;
 				case "tap": Tap(rest); break;
 				case "type" when signIn != null && words.Length > 1 && Same(words[0], "user"): signInName = string.Join(" ", words.Skip(1)); break;
 				case "type": Phone.Send(() => Type(words)); break;
@@ -128,24 +153,24 @@ namespace AndroidDevice
 			toastsShown += toasts.Length;
 			crashesShown += crashes.Length;
 			foreach (var toast in toasts)
-				Console.WriteLine("toast: " + toast);
+				output.WriteLine("toast: " + toast);
 			var shown = Phone.Notifications.Shown;
 			foreach (var (id, n) in shown)
 			{
 				var text = string.Join(" | ", new[] { n.Title, n.Text }.Concat(n.Lines).Where(s => !string.IsNullOrEmpty(s)));
 				if (!notificationsShown.TryGetValue(id, out var old) || old != text)
-					Console.WriteLine("notification: " + text);
+					output.WriteLine("notification: " + text);
 				notificationsShown[id] = text;
 			}
 			foreach (var id in notificationsShown.Keys.Except(shown.Keys).ToList())
 				notificationsShown.Remove(id);
 			foreach (var crash in crashes)
-				Console.WriteLine("crash: " + Crash(crash));
+				output.WriteLine("crash: " + Crash(crash));
 			foreach (var activity in callers.Where(a => a.Finished.IsCompleted).ToList())
 			{
 				callers.Remove(activity);
 				var extras = activity.ResultData?.Extras;
-				Console.WriteLine("result: " + activity.ResultCode + string.Concat(extras?.KeySet().Select(k => $" {k}={extras.Get(k)}") ?? new string[0]));
+				output.WriteLine("result: " + activity.ResultCode + string.Concat(extras?.KeySet().Select(k => $" {k}={extras.Get(k)}") ?? new string[0]));
 			}
 		}
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TMM.Tests
 {
-	[Collection("MountPointTable")]
+	[Collection("App")]
 	public class MountPointTableTests
 	{
 		// Answers one request on a loopback port with the reply; returns the records listed and the request sent.

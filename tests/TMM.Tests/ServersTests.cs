@@ -13,22 +13,15 @@ using Xunit;
 
 namespace TMM.Tests
 {
-	// MountPointTable.accountError is shared: the caster test runs apart from the other MountPointTable tests.
-	[Collection("MountPointTable")]
+	// Account calls against the local servers, in the app that the device started.
+	[Collection("App")]
 	public class ServersTests
 	{
-		static readonly Server server = Server.Start(0, 0);
+		readonly Server server;
 
-		// The app's process as TMMApp.OnCreate sets it up, on this test's own storage, pointed at the local servers.
-		static ServersTests()
+		public ServersTests(AppFixture app)
 		{
-			Environment.SetEnvironmentVariable("TMM_SERVER_URL", server.Url);
-			Phone.StorageRoot = Directory.CreateTempSubdirectory().FullName;
-			Forms.Init(null, null);
-			OSSpecific_Android.Context = Phone.Application;
-			DependencyService.Register<AppController>();
-			DependencyService.Register<InstallHelper>();
-			DependencyService.Register<ApplicationModel>();
+			server = app.Servers;
 		}
 
 		// What the device's sign-in screen does with the typed name: the name is the OAuth code at the app's token URL.

@@ -12,7 +12,7 @@ namespace TMM.Tests
 		[Fact]
 		public void PermissionsThenLicenceAgreement()
 		{
-			var output = DeviceSession.Run("screen", "allow", "wait 2", "screen");
+			var output = DeviceSession.Run("wait 1", "screen", "allow", "wait 2", "screen");
 
 			var first = output.Substring(0, output.IndexOf("> allow"));
 			Assert.Contains("Required permissions are missing", first);
@@ -25,7 +25,7 @@ namespace TMM.Tests
 		[Fact]
 		public void OfflineShowsTheNetworkPageUntilRetryOnline()
 		{
-			var output = DeviceSession.Run("network off", "allow", "wait 2", "screen", "network on", "tap Retry", "wait 3", "screen");
+			var output = DeviceSession.Run("network off", "wait 1", "allow", "wait 2", "screen", "network on", "tap Retry", "wait 3", "screen");
 
 			var offline = output.Substring(0, output.IndexOf("> network on"));
 			Assert.Contains("button: Retry", offline);
@@ -36,7 +36,7 @@ namespace TMM.Tests
 		[Fact]
 		public void AcceptedLicenceAndSignInReachTheMainPage_SignOutReturnsToSignIn()
 		{
-			var output = DeviceSession.Run("allow", "wait 2", "tap Accept", "wait 3", "screen",
+			var output = DeviceSession.Run("wait 1", "allow", "wait 2", "tap Accept", "wait 3", "screen",
 				"type user alice", "tap Sign in", "wait 5", "menu", "screen", "tap logout", "wait 2", "screen");
 
 			var signIn = output.Substring(output.IndexOf("> tap Accept"), output.IndexOf("> type user") - output.IndexOf("> tap Accept"));
