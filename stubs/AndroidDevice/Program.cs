@@ -47,9 +47,10 @@ namespace AndroidDevice
 		// What the device prints for the person.
 		static TextWriter output = Console.Out;
 
-		static void Main()
+		// The servers' ports may be given (0 takes free ones): dotnet run --project stubs/AndroidDevice [-- HTTPPORT NTRIPPORT]
+		static void Main(string[] args)
 		{
-			using var servers = Start(Servers.Server.HttpPort, Servers.Server.CasterPort);
+			using var servers = Start(args.Length > 0 ? int.Parse(args[0]) : Servers.Server.HttpPort, args.Length > 1 ? int.Parse(args[1]) : Servers.Server.CasterPort);
 			string line;
 			while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 				Console.Write(Run(line));

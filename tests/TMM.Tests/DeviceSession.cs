@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TMM.Tests
 {
-	// The device sessions start the servers on their fixed ports, so they run one at a time.
+	// The device sessions are whole devices, each with its own servers: they run one at a time.
 	[CollectionDefinition("Device", DisableParallelization = true)]
 	public class DeviceCollection
 	{
@@ -20,7 +20,7 @@ namespace TMM.Tests
 		public static string Run(params string[] commands)
 		{
 			var storage = Directory.CreateTempSubdirectory("device");
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "AndroidDevice.dll"))
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "AndroidDevice.dll") + " 0 0")
 			{
 				RedirectStandardInput = true,
 				RedirectStandardOutput = true,
