@@ -258,6 +258,8 @@ namespace TMM
         {
             lock (googleApiAccessGuard)
             {
+                client?.SetMockMode(false);
+                client = null;
                 // Nothing to undo if the client was never built or is not connected. The client
                 // object is kept for reuse.
                 if (googleApiClient == null || !googleApiClient.IsConnected)
@@ -296,8 +298,8 @@ namespace TMM
 
         /// <summary>
         /// Drops the location until the client is connected. The fused client is created and
-        /// switched to mock mode once, on the first push with permission granted, and is kept
-        /// afterwards.
+        /// switched to mock mode on the first push with permission granted, and is kept until
+        /// StopGooglePlayServicesApi switches mock mode off.
         /// </summary>
         private void SetLocation(Android.Locations.Location location)
         {
@@ -385,6 +387,7 @@ namespace TMM
             try
             {
                 locationManager.RemoveTestProvider(LocationManager.GpsProvider);
+                locationManager.RemoveTestProvider(LocationManager.NetworkProvider);
                 locationManager = null;
             }
             catch (Exception e)

@@ -273,6 +273,13 @@ namespace TMM
                 return;
             }
 
+            // A caller that failed validation gets its "Unauthorized App" result, not the page.
+            if (activityResultCode == ActivityResultCode.Cancelled)
+            {
+                EndActivity(activityResultCode, resultData);
+                return;
+            }
+
             switch (AppMode)
             {
                 case AppMode.MainScreen:
@@ -338,7 +345,7 @@ namespace TMM
                     break;
 
                 case AppMode.CorrectionSourceSettings:
-                    mainPage = new MainPage(this, new NavigationPage(new GnssSettingsPage()));
+                    mainPage = new MainPage(this, new NavigationPage(new GnssSettingsPage(this)));
                     SetVisiblePage(mainPage);
                     break;
 

@@ -942,6 +942,7 @@ namespace TMM
       // DA2.
       if (this.GnssHelper.SelectedInstrumentIsDA2())
         return;
+      FirmwareUpdate = new FirmwareUpdateState();
       DependencyService.Get<IOsSpecific>().DoFirmwareUpdate();
     }
 

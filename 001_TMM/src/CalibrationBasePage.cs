@@ -19,6 +19,7 @@ namespace TMM
         protected readonly ApplicationInstance instance;
         private Timer closeTimer;
         private DateTime TimeOut;
+        private View calibrationView;
 
         protected abstract View CreateCalibrationView();
 
@@ -58,7 +59,7 @@ namespace TMM
                 // thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var calibrationView = CreateCalibrationView();
+                    calibrationView = CreateCalibrationView();
                     layout.Children.Add(calibrationView);
 
                 });
@@ -66,6 +67,8 @@ namespace TMM
 
 
             instance.AppModel.GnssHelper.PropertyChanged += OnPropertyChanged;
+            // A receiver that is already connected (e.g. by the main app) raises no change.
+            OnPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("IsConnected"));
 
             var scrollView = new ScrollView { Orientation = ScrollOrientation.Vertical };
             scrollView.Content = layout;
@@ -93,9 +96,14 @@ namespace TMM
                 // The timer callback can run again before disposal takes effect, so
                 // FinishIntentCalibration may be called more than once.
                 closeTimer?.Dispose();
-                instance.FinishIntentCalibration(true, new Dictionary<string, object>());
+                instance.FinishIntentCalibration(CalibrationSucceeded, new Dictionary<string, object>());
             }
         }
+
+        /// <summary>
+        /// A failed or cancelled calibration is not reported as success to the caller.
+        /// </summary>
+        protected bool CalibrationSucceeded => (calibrationView?.BindingContext as Model.BusinessLogic.IMUCalibrationHelper)?.Succeeded == true;
 
         protected override bool OnBackButtonPressed()
         {

@@ -5,14 +5,16 @@ namespace TMM
 {
     public class GnssSettingsPage : BasePage
     {
+        private readonly ApplicationInstance instance;
         private CorrectionSourceSettingsView correctionSourceSettingsView;
 
         /// <summary>
         /// CreateView is also handed to the settings view as a callback, so the whole page content
         /// can be rebuilt from there.
         /// </summary>
-        public GnssSettingsPage()
+        public GnssSettingsPage(ApplicationInstance instance)
         {
+            this.instance = instance;
             Title = "GNSSConfiguration".Translate();
             CreateView();
         }
@@ -34,6 +36,19 @@ namespace TMM
         {
             correctionSourceSettingsView.Finish();
             base.OnDisappearing();
+        }
+
+        /// <summary>
+        /// Reached only when the page was opened for a calling app; from the menu, MainPage
+        /// handles Back. Leaving goes through AfterIntentPage, which returns OK to the caller.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            if (!instance.AllowBackButton)
+                return true;
+
+            instance.AfterIntentPage();
+            return true;
         }
 
         internal void Finish()

@@ -73,10 +73,10 @@ namespace TMM
         {
             get
             {
-                // Also true when a known instrument type is selected, even if the service is
-                // missing.
+                // Also true when the selected instrument is not a Catalyst DA1, which is the only one
+                // that needs the service.
                 return (BBAPK != null && BBAPK.IsInstalled) ||
-                    DependencyService.Get<Settings>().CurrentInstrumentType != InstrumentType.NONE;
+                    DependencyService.Get<Settings>().CurrentInstrumentType != InstrumentType.CatalystDA1;
             }
         }
 
@@ -156,9 +156,9 @@ namespace TMM
                 bool usesCatalyst = true;
                 try
                 {
-                    // With a known instrument type the service is not needed and its status is
-                    // left as it was.
-                    if (DependencyService.Get<Settings>().CurrentInstrumentType != InstrumentType.NONE)
+                    // Without a Catalyst DA1 the service is not needed and its status is left as it
+                    // was.
+                    if (DependencyService.Get<Settings>().CurrentInstrumentType != InstrumentType.CatalystDA1)
                     {
                         usesCatalyst = false;
                     }

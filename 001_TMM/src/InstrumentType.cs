@@ -11,7 +11,6 @@ namespace TMM
 		SpSeriesSerial,			// Brimeto SP-series via serial bluetooth (Android only)
 		EM100,					// Measuring unit via bluetooth (Android and iOS)
 		NONE,
-		Catalyst_Internal,
 		External
 	}
 }

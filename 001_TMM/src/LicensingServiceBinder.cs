@@ -255,7 +255,7 @@ namespace TMM
             // Validate that the filename matches one of our geoid files.
             var geodData = new TMM.Model.BusinessLogic.GeoData();
             var geoidModel = geodData.AvailableGeoidModels.SingleOrDefault(x => x.Filename.Equals(filename, System.StringComparison.CurrentCultureIgnoreCase));
-            if (!geodData.IsGeoidModelDownloaded(geoidModel))
+            if (geoidModel == null || !geodData.IsGeoidModelDownloaded(geoidModel))
                 return -1;
 
             try

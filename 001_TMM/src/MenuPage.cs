@@ -57,14 +57,20 @@ namespace TMM
 				() => new PositionSourcePage());
 			CreateMenuEntry(layout, ItemId.Status, "status".Translate(), "status_black",
 				() => new StatusPage());
+			CreateMenuEntry(layout, ItemId.SkyPlot, "skyplot".Translate(), "skyplot",
+				() => new Pages.Views.Skyplot());
 			calibrationMenuEntry = CreateMenuEntry(layout, ItemId.Calibration, "calibration".Translate(), "calibration",
 				() => new Pages.CalibrationPage());
 			CreateMenuEntry(layout, ItemId.Corrections, "GNSSConfiguration".Translate(), "corrections",
-				() => new GnssSettingsPage());
+				() => new GnssSettingsPage(instance));
+			CreateMenuEntry(layout, ItemId.NMEA, "NMEAsettings".Translate(), "corrections",
+				() => new NmeaSettingsPage());
 			catalystMenuEntry = CreateMenuEntry(layout, ItemId.Account, "catalystAccount".Translate(), "catalyst_gray",
 				() => new AccountAndSubscriptionsPage(instance));
 			CreateMenuEntry(layout, ItemId.HardwareLicenses, "HardwareLicenses".Translate(), "licenses",
 					() => new HardwareLicensesPage());
+			CreateMenuEntry(layout, ItemId.Licenses, "licenses".Translate(), "subscriptions",
+				() => new Pages.LicensesPage());
 			CreateMenuEntry(layout, ItemId.Configuration, "ApplicationSettings".Translate(), "preferences",
 				() => new AppSettingsPage(instance));
 

@@ -1209,7 +1209,7 @@ namespace TMM
             try
             {
                 var client = new HttpClient();
-                var url = "https://play.google.com/store/apps/details?id=" + packageName;
+                var url = Constants.ServerUrl("https://play.google.com/store/apps/details?id=" + packageName);
 
                 // Blocks the calling thread until the page download completes.
                 var html = client.GetAsync(url).Result.Content.ReadAsStringAsync().Result;

@@ -37,6 +37,11 @@ namespace TMM {
         private void FinishCalibrationActionWithResult()
         {
             Dictionary<string, object> result = new Dictionary<string, object>();
+            if (!CalibrationSucceeded)
+            {
+                instance.FinishIntentCalibration(false, result);
+                return;
+            }
 
             IImuCenteringAlignmentError polebias_current = instance.AppModel.GnssHelper.GetPoleBiasCalibrationCurrent();
             IImuCenteringAlignmentError polebias_result = instance.AppModel.GnssHelper.GetPoleBiasCalibrationResult();

@@ -195,9 +195,7 @@ namespace TMM
             get => distanceUnit;
             set
             {
-                // Compares references, not codes, because == is not overloaded here; a new
-                // DistanceUnitInfo with the same Code still saves and notifies.
-                if (value == distanceUnit) return;
+                if (Equals(value, distanceUnit)) return;
                 distanceUnit = value;
                 SaveSettings();
                 OnPropertyChanged();
@@ -521,7 +519,7 @@ namespace TMM
         }
 
         // IO-5539: CatalystLicense only applies to C2/H-Android based RS Instrument products
-        public bool InstrumentUsesCatalystLicense => CurrentInstrumentType == InstrumentType.Catalyst_Internal ||
+        public bool InstrumentUsesCatalystLicense => CurrentInstrumentType == InstrumentType.CatalystDA1 ||
                                                    (CurrentInstrumentType == InstrumentType.RSeries &&
                                                     DependencyService.Get<ApplicationModel>().GnssHelper
                                                         .IsCatalystReceiver);

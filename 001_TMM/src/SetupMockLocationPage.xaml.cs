@@ -25,8 +25,7 @@ namespace TMM
 		{
 			if (DependencyService.Get<ApplicationModel>().GnssHelper.IsMockLocationSetup())
 			{
-				// onFinish runs on the timer thread, not the UI thread.
-				onFinish();
+				Device.BeginInvokeOnMainThread(onFinish);
 				checkLocationsSetupTimer.Dispose();
 			}
 		}

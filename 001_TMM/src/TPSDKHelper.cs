@@ -73,6 +73,7 @@ namespace TMM
     private CatalystDevice _catalystDevice;
     private bool waiting;
     private bool wasWaiting;
+    private Timer ticker;
     private CatalystStatusStates gnssStatusInfo;
     private DateTime? lastReceiverBatteryCheck;
     private DateTime? lastReceiverBatteryWarning;
@@ -231,7 +232,7 @@ namespace TMM
     {
       Device.BeginInvokeOnMainThread(() =>
       {
-        new Timer(o =>
+        ticker = new Timer(o =>
           {
             CheckRTKReconnect();
             StaticTickTock();
@@ -916,11 +917,13 @@ namespace TMM
       {
         Xamarin.Forms.DependencyService.Get<IMessage>().ShortAlert(exception.Message);
         Xamarin.Forms.DependencyService.Get<AppController>().StopAllGPS();
+        NextStep_Reset();
       }
       catch (FileNotFoundException exception)
       {
         Xamarin.Forms.DependencyService.Get<IMessage>().ShortAlert(exception.Message);
         Xamarin.Forms.DependencyService.Get<AppController>().StopAllGPS();
+        NextStep_Reset();
       }
       catch (Exception exception)
       {

@@ -25,7 +25,15 @@ namespace AndroidDevice
 	{
 		// Another app installed on the device: it calls the app's intent activities.
 		const string CallerPackage = "com.example.caller";
+		public static readonly Android.Bluetooth.BluetoothDevice[] Receivers =
+		{
+			new Android.Bluetooth.BluetoothDevice("R45 5823", "00:0E:A5:58:23:01"), new Android.Bluetooth.BluetoothDevice("SP85 1042", "00:0E:A5:10:42:02"),
+			// A Catalyst DA2 (an R-series receiver that says it is a Catalyst).
+			new Android.Bluetooth.BluetoothDevice("DA2 6042", "00:0E:A5:60:42:03"),
+		};
 		static int toastsShown, crashesShown;
+		// The e-mails the app handed to the device's mail app, not yet shown.
+		static readonly System.Collections.Concurrent.ConcurrentQueue<Plugin.Messaging.IEmailMessage> mails = new System.Collections.Concurrent.ConcurrentQueue<Plugin.Messaging.IEmailMessage>();
 		static readonly Dictionary<int, string> notificationsShown = new Dictionary<int, string>();
 		static readonly List<Activity> callers = new List<Activity>();
 		// The sign-in screen the app's login opened (Xamarin.Auth shows a browser page there), and the user name typed into it.
@@ -63,9 +71,14 @@ namespace AndroidDevice
 		public static Servers.Server Start(int httpPort, int casterPort)
 		{
 			lock (Phone.Sync)
+			{
 				Phone.Packages.Installed[CallerPackage] = new PackageInfo { PackageName = CallerPackage, VersionName = "1.0", LongVersionCode = 1 };
+				// The receivers paired with the device, switched on and in reach: an R-series, an SP-series and a Catalyst DA2 one.
+				Phone.Bluetooth.Devices.AddRange(Receivers);
+			}
 			var servers = Servers.Server.Start(httpPort, casterPort);
 			Environment.SetEnvironmentVariable("TMM_SERVER_URL", servers.Url);
+			Plugin.Messaging.EmailTask.MailApp = mails.Enqueue;
 			OAuthLoginPresenter.SignIn = authenticator =>
 			{
 				signInName = "";
@@ -135,13 +148,17 @@ namespace AndroidDevice
 				case "back": Back(); break;
 				case "allow": case "deny": Answer(name == "allow"); break;
 				case "intent": Launch(rest); break;
+				case "bind": CallService(words); break;
+				case "location": Locations(); break;
 				case "network" when rest == "on" || rest == "off": Phone.NetworkConnected = rest == "on"; break;
+				case "antenna" when rest == "in": Phone.Antenna.PlugIn(); break;
+				case "antenna" when rest == "out": Phone.Antenna.PullOut(); break;
 				case "wait" when double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds): Thread.Sleep(TimeSpan.FromSeconds(seconds)); break;
-				default: throw new Miss("commands: screen, tap TEXT, type FIELD TEXT (type user NAME on the sign-in page), toggle TEXT, pick PICKER ITEM, menu, back, allow, deny, intent ACTION key=value ..., network on|off, wait SECONDS, quit");
+				default: throw new Miss("commands: screen, tap TEXT, type FIELD TEXT (type user NAME on the sign-in page), toggle TEXT, pick PICKER ITEM, menu, back, allow, deny, intent ACTION key=value ..., bind SERVICE METHOD argument ..., location, network on|off, antenna in|out, wait SECONDS, quit");
 			}
 		}
 
-		// What happened since the last command: toasts, notifications, crashes and the results handed back to the calling app.
+		// What happened since the last command: toasts, e-mails, notifications, crashes and the results handed back to the calling app.
 		static void Report()
 		{
 			string[] toasts;
@@ -155,10 +172,13 @@ namespace AndroidDevice
 			crashesShown += crashes.Length;
 			foreach (var toast in toasts)
 				output.WriteLine("toast: " + toast);
+			while (mails.TryDequeue(out var mail))
+				output.WriteLine($"mail: to {string.Join(", ", mail.Recipients)} | {mail.Subject} | {mail.Message?.Replace("\n", " / ")}"
+					+ string.Concat(mail.Attachments.Select(a => $" | attachment {a.Item1} ({a.Item2})")));
 			var shown = Phone.Notifications.Shown;
 			foreach (var (id, n) in shown)
 			{
-				var text = string.Join(" | ", new[] { n.Title, n.Text }.Concat(n.Lines).Where(s => !string.IsNullOrEmpty(s)));
+				var text = string.Join(" | ", new[] { n.Title, n.Text }.Concat(n.Lines).Where(s => !string.IsNullOrEmpty(s))) + string.Concat(n.Actions.Select(a => " [" + a.Title + "]"));
 				if (!notificationsShown.TryGetValue(id, out var old) || old != text)
 					output.WriteLine("notification: " + text);
 				notificationsShown[id] = text;
@@ -265,6 +285,7 @@ namespace AndroidDevice
 				case Label l when !string.IsNullOrWhiteSpace(Text(l)): return (Tapper(l).Tap != null ? "link: " : "label: ") + Text(l);
 				case Image i when Taps(i) != null: return "icon: " + Text(i);
 				case Entry e: return Named("entry", Hint(e)) + $": \"{Value(e)}\"" + (e.IsReadOnly || !e.IsEnabled ? " (read-only)" : "");
+				case Editor e: return Named("editor", e.Placeholder) + $": \"{e.Text}\"" + (e.IsReadOnly || !e.IsEnabled ? " (read-only)" : "");
 				case Switch s: return Named("switch", Near(s, items)) + ": " + Value(s) + (s.IsEnabled ? "" : " (disabled)");
 				case Picker p: return Named("picker", p.Title ?? Near(p, items)) + $": {Value(p) ?? "-"} (of {string.Join(", ", p.Items)})";
 				case ActivityIndicator a when a.IsRunning: return "busy...";
@@ -385,10 +406,16 @@ namespace AndroidDevice
 					case Row r when Same(r.Text, text) || r.Text.Split(" | ").Any(s => Same(s, text)):
 						r.List.NotifyRowTapped(r.Index, r.Cell);
 						return;
-					case View v when Same(Text(v), text) && Tapper(v) is (View target, TapGestureRecognizer tap):
+					case View v when Same(Text(v), text) && (!(v is Image) || Taps(v) != null) && Tapper(v) is (View target, TapGestureRecognizer tap):
 						typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(tap, new object[] { target });
 						return;
 				}
+			}
+			// Else an action of a notification in the shade.
+			if (Phone.Notifications.Shown.Values.SelectMany(n => n.Actions).FirstOrDefault(a => Same(a.Title, text)).Intent is PendingIntent action)
+			{
+				action.Send();
+				return;
 			}
 			throw new Miss($"nothing to tap called '{text}'");
 		}
@@ -453,6 +480,19 @@ namespace AndroidDevice
 				throw new Miss($"no '{choice}' in the picker; it has {string.Join(", ", p.Items)}");
 			((IElementController)p).SetValueFromRenderer(Picker.SelectedIndexProperty, index);
 		});
+
+		// The last location the app published on each test provider and, in mock mode, through the fused client, with its extras.
+		static void Locations()
+		{
+			var published = Phone.Location.TestProviders.Where(p => p.Value.Location != null).Select(p => (p.Key, p.Value.Location)).ToList();
+			if (Phone.Location.FusedMockMode && Phone.Location.FusedMockLocation != null)
+				published.Add(("fused", Phone.Location.FusedMockLocation));
+			if (published.Count == 0)
+				output.WriteLine("location: none published");
+			foreach (var (provider, l) in published)
+				output.WriteLine(FormattableString.Invariant($"location {provider}: {l.Latitude:F7}, {l.Longitude:F7}, {l.Altitude:F3} m, accuracy {l.Accuracy:F3} m")
+					+ string.Concat(l.Extras?.KeySet().Select(k => $" {k}={(l.Extras.Get(k) is Array a ? string.Join(",", a.Cast<object>()) : l.Extras.Get(k))}") ?? new string[0]));
+		}
 
 		static void Menu()
 		{
@@ -556,6 +596,44 @@ namespace AndroidDevice
 			catch (ActivityNotFoundException e)
 			{
 				throw new Miss(e.Message);
+			}
+		}
+
+		// Another app binds one of the app's exported services, calls a method of its binder with the given arguments and gets the answer.
+		static void CallService(string[] words)
+		{
+			if (words.Length < 2)
+				throw new Miss("bind SERVICE METHOD argument ...");
+			var connection = new ServiceConnection();
+			if (!Phone.Application.BindService(new Intent().SetClassName(Phone.PackageName, words[0]), connection, Bind.Important))
+				throw new Miss("no service " + words[0]);
+			try
+			{
+				if (!connection.Binder.Task.Wait(TimeSpan.FromSeconds(10)))
+					throw new Miss("the service is not running");
+				var binder = connection.Binder.Task.Result;
+				var method = binder.GetType().GetMethod(words[1]) ?? throw new Miss("the service has no method " + words[1]);
+				var parameters = method.GetParameters();
+				if (parameters.Length != words.Length - 2)
+					throw new Miss($"{words[1]} takes {string.Join(", ", parameters.Select(p => p.Name))}");
+				var answer = method.Invoke(binder, parameters.Select((p, i) => Convert.ChangeType(words[i + 2], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+				output.WriteLine("answer: " + (answer is byte[] bytes ? Convert.ToHexString(bytes)
+					: answer == null || answer is string || answer.GetType().IsPrimitive ? answer ?? "null" : Newtonsoft.Json.JsonConvert.SerializeObject(answer)));
+			}
+			finally
+			{
+				Phone.Application.UnbindService(connection);
+			}
+		}
+
+		class ServiceConnection : IServiceConnection
+		{
+			public readonly TaskCompletionSource<Android.OS.IBinder> Binder = new TaskCompletionSource<Android.OS.IBinder>();
+
+			public void OnServiceConnected(ComponentName name, Android.OS.IBinder service) => Binder.TrySetResult(service);
+
+			public void OnServiceDisconnected(ComponentName name)
+			{
 			}
 		}
 	}

@@ -30,6 +30,12 @@ namespace Servers
 				pools.Add(new Pool { User = user, Id = poolId, Name = poolName, Minutes = minutes, Sku = sku });
 		}
 
+		internal static void Refund(string user)
+		{
+			lock (pools)
+				pools.RemoveAll(x => x.User == user);
+		}
+
 		// No licence is ever granted here.
 		internal static void Report(HttpListenerContext context, Match path, string user)
 		{

@@ -62,6 +62,12 @@ namespace Servers
 			Licensing.Pay(userName, poolId, poolName, minutes, sku);
 		}
 
+		// For tests only: takes back what the test paid for the user.
+		public static void RefundForTest(string userName)
+		{
+			Licensing.Refund(userName);
+		}
+
 		public static void Main(string[] args)
 		{
 			using (var server = Start(args.Length > 0 ? int.Parse(args[0]) : HttpPort, args.Length > 1 ? int.Parse(args[1]) : CasterPort))

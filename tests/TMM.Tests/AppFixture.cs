@@ -52,7 +52,15 @@ namespace TMM.Tests
 			return screen;
 		}
 
-		public void Dispose() => Servers.Dispose();
+		// A receiver left connected by a failed test would keep the simulator's thread, and so this process, alive.
+		public void Dispose()
+		{
+			Xamarin.Forms.DependencyService.Get<AppController>().StopAllGPS();
+			var clock = Stopwatch.StartNew();
+			while (Xamarin.Forms.DependencyService.Get<ApplicationModel>().GnssHelper.Connected() && clock.Elapsed < TimeSpan.FromSeconds(20))
+				Thread.Sleep(100);
+			Servers.Dispose();
+		}
 	}
 
 	[CollectionDefinition("App")]

@@ -25,7 +25,7 @@ namespace TMM.Tests
 		}
 
 		// What the device's sign-in screen does with the typed name: the name is the OAuth code at the app's token URL.
-		static JObject SignIn(string userName)
+		internal static JObject SignIn(string userName)
 		{
 			var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = userName });
 			var reply = new HttpClient().PostAsync(Constants.TokenServerUrl(), form).Result;
@@ -33,9 +33,9 @@ namespace TMM.Tests
 		}
 
 		// The account LoginManager makes from the tokens, made the app's current one.
-		static Account CurrentAccount(JObject tokens, string accessToken = null)
+		internal static Account CurrentAccount(JObject tokens)
 		{
-			var account = new Account(accessToken ?? (string)tokens["access_token"], (string)tokens["refresh_token"], (string)tokens["id_token"]);
+			var account = new Account((string)tokens["access_token"], (string)tokens["refresh_token"], (string)tokens["id_token"]);
 			DependencyService.Get<ApplicationModel>().SetAccount(account);
 			return account;
 		}
@@ -66,8 +66,9 @@ namespace TMM.Tests
 		{
 			var model = DependencyService.Get<ApplicationModel>();
 			var tokens = SignIn("Ewa Lis");
-			var account = CurrentAccount(tokens, "expired");
+			var account = new Account("expired", (string)tokens["refresh_token"], (string)tokens["id_token"]);
 			Assert.Equal(HttpStatusCode.Unauthorized, account.PostLevelRequest(""));
+			model.SetAccount(account);
 
 			Assert.True(model.RefreshUserToken(Constants.ApplicationId, out var message), message);
 			Assert.Equal(HttpStatusCode.NoContent, account.PostLevelRequest(""));

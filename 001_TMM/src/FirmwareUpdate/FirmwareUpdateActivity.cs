@@ -50,10 +50,8 @@ namespace TMM.FirmwareUpdate.activity
             LOG.I("FirmwareUpdateActivity : Intent");
 
             current = this;
-            // Every run starts from a fresh state, because both callers of DoFirmwareUpdate end
-            // here and the state of an earlier run would otherwise still show.
-            FirmwareUpdateState state = new FirmwareUpdateState();
-            instance.AppModel.FirmwareUpdate = state;
+            // The model made a fresh state for this run when its firmware update command ran.
+            FirmwareUpdateState state = instance.AppModel.FirmwareUpdate;
             LoadApplication(new App(instance));
 
             string imageFilePath = Intent.GetStringExtra("ImageFilePath");

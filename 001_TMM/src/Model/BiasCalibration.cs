@@ -63,17 +63,15 @@ namespace TMM.Model
                 {   // OnCalibrationCompleted:
                     LOG.I($"Bias calibration finished, success: {result}");
                     StopListeningForIMUTilt();
-                    // Only success shows an alert and waits for the user to press OK before
-                    // finishing; failure finishes at once, so the failure text is never shown.
-                    if (result)
-                        DependencyService.Get<IMessage>().StickyAlert("calibrationResultTitle".Translate(),
-                            result ? "calibrationFinishedSuccess".Translate() : "calibrationFinishedFailure".Translate()).ContinueWith((Task t) =>
-                            {
-                                // This needs user's interaction on Android ( press OK)
-                                Device.BeginInvokeOnMainThread(() => FinishAction?.Invoke());
-                            });
-                    else
-                        Device.BeginInvokeOnMainThread(() => FinishAction?.Invoke());
+                    Succeeded = result;
+                    // Success and failure both show their text and wait for the user to press OK
+                    // before finishing.
+                    DependencyService.Get<IMessage>().StickyAlert("calibrationResultTitle".Translate(),
+                        result ? "calibrationFinishedSuccess".Translate() : "calibrationFinishedFailure".Translate()).ContinueWith((Task t) =>
+                        {
+                            // This needs user's interaction on Android ( press OK)
+                            Device.BeginInvokeOnMainThread(() => FinishAction?.Invoke());
+                        });
                 });
         }
     }

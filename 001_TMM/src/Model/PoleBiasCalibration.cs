@@ -198,6 +198,7 @@ namespace TMM.Model
             {
                 LOG.I($"Pole bias calibration finished, success: {result}");
                 StopListeningForIMUTilt();
+                Succeeded = result;
                 // Finish callbacks may come from a non-UI thread, so the UI state changes are
                 // marshalled to the main thread.
                 Device.BeginInvokeOnMainThread(() =>

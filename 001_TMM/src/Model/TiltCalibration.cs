@@ -36,6 +36,7 @@ namespace TMM.Model
             {
                 LOG.I($"Tilt calibration finished, success: {result}");
                 StopListeningForEBubbleTilt();
+                Succeeded = result;
                 // On success the result alert comes first and FinishAction runs after it; on
                 // failure FinishAction runs right away without an alert.
                 if (result)

@@ -385,7 +385,10 @@ namespace OBVIBEX
 
             Account acc = DependencyService.Get<ApplicationModel>().CurrentUserAccount;
 
+            // Loaded first so the stored geoid is kept: the geoid view saves its choice on its own,
+            // and this copy may hold an older one.
             var settings = new InternetCorrectionDefn();
+            settings.Load(acc);
 
             settings.Enabled = useLocalCorrections;
             settings.URL = serverUrl;
@@ -406,7 +409,6 @@ namespace OBVIBEX
             settings.IsSbasEnabled = IsSBASEnabled;
             settings.TargetReferenceFrame = GNSSTargetReferenceFrame;
             settings.TargetReferenceFrameEpoch = GNSSTargetReferenceFrameEpoch;
-            settings.GeoidGridfilePath = GeoidGridfilePath;
             // The geoid is always stored as used, even when no grid file path is set.
             settings.IsGeoidUsed = true;
 

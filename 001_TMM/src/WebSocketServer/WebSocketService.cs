@@ -17,7 +17,8 @@ namespace TMM.WebSocketServer
     /// </summary>
     internal class WebSocketService
     {
-        private const int Port = 8765;
+        // Tests running side by side take a free port each.
+        internal static int Port = 8765;
         private static readonly object instanceLock = new object();
 
         public static WebSocketService Instance { get; private set; }

@@ -402,9 +402,9 @@ namespace TMM.Model.BusinessLogic
                     LOG.E("Failed to download Geoid file", e);
                     if (File.Exists(tempFilename))
                     {
-                        // On failure the partial .tmp file is moved onto the grid file's name, and
-                        // no new .md5 is written.
-                        File.Move(tempFilename, filename);
+                        // On failure the partial .tmp file is dropped; the grid file and its .md5
+                        // stay as they were.
+                        File.Delete(tempFilename);
                     }
                     return "Failed to download Geoid file";
                 }

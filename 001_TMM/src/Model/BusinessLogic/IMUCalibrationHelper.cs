@@ -214,6 +214,11 @@ namespace TMM.Model.BusinessLogic
         /// Action called when moving past the last step
         /// </summary>
         public Action FinishAction { get; set; }
+
+        /// <summary>
+        /// Whether the calibration ended successfully; set before FinishAction runs.
+        /// </summary>
+        public bool Succeeded { get; protected set; }
         #endregion
 
         public IMUCalibrationHelper()

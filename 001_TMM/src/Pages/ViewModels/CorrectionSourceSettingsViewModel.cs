@@ -53,6 +53,10 @@ namespace TMM.Pages.ViewModels
         {
             settings = DependencyService.Get<Settings>().CorrectionSettings;
             settings.LoadSettings();
+            serverURL = settings.ServerURL;
+            serverPort = settings.ServerPort;
+            serverAccountName = settings.ServerAccountName;
+            serverAccountPassword = settings.ServerAccountPassword;
 
             AvailableProtocols = new List<string>
             {
@@ -189,7 +193,7 @@ namespace TMM.Pages.ViewModels
             settings.ServerURL = serverURL;
             settings.SaveSettings();
             OnPropertyChanged("ServerURL");
-            AvailableMountPointListRequiresUpdate(this, EventArgs.Empty);
+            AvailableMountPointListRequiresUpdate?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -220,7 +224,7 @@ namespace TMM.Pages.ViewModels
             settings.ServerPort = serverPort;
             settings.SaveSettings();
             OnPropertyChanged("ServerPort");
-            AvailableMountPointListRequiresUpdate(this, EventArgs.Empty);
+            AvailableMountPointListRequiresUpdate?.Invoke(this, EventArgs.Empty);
         }
 
         public bool MountPointConfigurable => settings.MountPointConfigurable;
@@ -517,7 +521,7 @@ namespace TMM.Pages.ViewModels
 
         public void ServerAccount_OnUnfocused(object sender, FocusEventArgs focusEventArgs)
         {
-            if (settings.ServerAccountName == serverAccountPassword)
+            if (settings.ServerAccountName == serverAccountName)
             {
                 return;
             }

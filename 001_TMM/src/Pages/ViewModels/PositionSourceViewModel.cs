@@ -347,7 +347,7 @@ namespace TMM.Pages.ViewModels
             else
                 // This is the CatalystDA1 case
                 // We cannot compile it here as CatalystDA1 depends on droid
-                DependencyService.Get<IOsSpecific>().DoFirmwareUpdate();
+                appModel.FirmwareUpdateCommand.Execute(null);
         }
 
         public RelayCommand ShowReleaseInfoCommand { get => new RelayCommand(ExecuteShowReleaseInfoCommand); }

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -115,8 +114,9 @@ namespace TMM.Pages.Views
 					break;
 
 				default:
-					// Replace and Move are not handled; either one throws here.
-					throw new NotImplementedException();
+					// Replace and Move rebuild the rows.
+					CleanupAndRepopulateSatelliteStatuses();
+					break;
 			}
 
 			// Adjust the display of constellations in view to accommodate change
@@ -174,10 +174,13 @@ namespace TMM.Pages.Views
 				}
 
 				// Rows are only ever removed from the end: the last five children are assumed to
-				// belong to the last row, so removing any other item throws rather than removing
-				// the wrong labels.
+				// belong to the last row, so removing any other item rebuilds the rows rather than
+				// removing the wrong labels.
 				if (rowIndex != displayedStatuses.Count - 1)
-					throw new NotSupportedException();
+				{
+					CleanupAndRepopulateSatelliteStatuses();
+					return;
+				}
 
 				// Remove all of the views
 				for (int columnIndex = 0; columnIndex < 5; columnIndex++)

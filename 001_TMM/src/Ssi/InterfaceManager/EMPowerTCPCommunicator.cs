@@ -13,5 +13,15 @@ namespace TMM.Ssi.InterfaceManager
         /// Set while an EM100 is attached to the device.
         /// </summary>
         public bool IsAntennaConnected { get; set; }
+
+        public bool IsOpen => IsAntennaConnected;
+
+        public void Open()
+        {
+        }
+
+        public void Close()
+        {
+        }
     }
 }

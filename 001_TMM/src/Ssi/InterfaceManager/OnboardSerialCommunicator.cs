@@ -7,5 +7,15 @@ namespace TMM.Ssi.InterfaceManager
     /// </summary>
     public class OnboardSerialCommunicator : ICommunicator
     {
+        // The port is part of the device, so it is always there.
+        public bool IsOpen => true;
+
+        public void Open()
+        {
+        }
+
+        public void Close()
+        {
+        }
     }
 }

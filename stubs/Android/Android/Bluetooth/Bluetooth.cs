@@ -1,5 +1,6 @@
-// Stand-in for Mono.Android: Android.Bluetooth - the device's adapter and the devices in reach, found by discovery.
+// Stand-in for Mono.Android: Android.Bluetooth - the device's adapter, the devices in reach found by discovery, and their serial links.
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Host;
 
@@ -18,6 +19,34 @@ namespace Android.Bluetooth
 
 		public string Name { get; }
 		public string Address { get; }
+
+		public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
+	}
+
+	// A serial link to a device: it connects while the adapter is on and the device in reach, and drops when either goes.
+	public sealed class BluetoothSocket : Java.Lang.Object
+	{
+		bool connected;
+
+		internal BluetoothSocket(BluetoothDevice device)
+		{
+			RemoteDevice = device;
+		}
+
+		public BluetoothDevice RemoteDevice { get; }
+
+		public bool IsConnected => connected && InReach;
+
+		bool InReach => BluetoothAdapter.DefaultAdapter.IsEnabled && Phone.Snapshot(BluetoothAdapter.DefaultAdapter.Devices).Any(d => d.Address == RemoteDevice.Address);
+
+		public void Connect()
+		{
+			if (!InReach)
+				throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
+			connected = true;
+		}
+
+		public void Close() => connected = false;
 	}
 
 	public sealed class BluetoothAdapter : Java.Lang.Object
@@ -34,6 +63,8 @@ namespace Android.Bluetooth
 
 		// The paired devices that are switched on and in reach.
 		public List<BluetoothDevice> Devices { get; } = new List<BluetoothDevice>();
+
+		public BluetoothDevice GetRemoteDevice(string address) => Phone.Snapshot(Devices).FirstOrDefault(d => d.Address == address) ?? new BluetoothDevice(null, address);
 
 		public bool StartDiscovery()
 		{

@@ -69,6 +69,7 @@ namespace Android.Host
 		internal static readonly List<Prompt> PromptList = new List<Prompt>();
 		internal static readonly List<OutsideActivity> OutsideList = new List<OutsideActivity>();
 		internal static readonly List<Dialog> DialogList = new List<Dialog>();
+		static readonly HashSet<Activity> asking = new HashSet<Activity>();
 		static Application application;
 
 		static Phone()
@@ -86,7 +87,8 @@ namespace Android.Host
 		public static int BatteryLevel { get; set; } = 100;
 		public static int BatteryTemperature { get; set; } = 250;
 		public static string StorageRoot { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-device");
-		public static string AssetsDir { get; set; }
+		// The app's assets: the Assets folder the app's build puts next to it.
+		public static string AssetsDir { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets");
 		public static readonly HashSet<string> GrantedPermissions = new HashSet<string>
 		{
 			Manifest.Permission.Internet, Manifest.Permission.AccessNetworkState, Manifest.Permission.Bluetooth, Manifest.Permission.WakeLock,
@@ -123,6 +125,8 @@ namespace Android.Host
 		public static NotificationManager Notifications => NotificationManager.Instance;
 		public static Android.Locations.LocationManager Location => Android.Locations.LocationManager.Instance;
 		public static Android.Hardware.Usb.UsbManager Usb => Android.Hardware.Usb.UsbManager.Instance;
+		// The Catalyst DA1 antenna the person can plug into the USB port.
+		public static Antenna Antenna { get; } = new Antenna();
 		public static Android.Bluetooth.BluetoothAdapter Bluetooth => Android.Bluetooth.BluetoothAdapter.DefaultAdapter;
 		public static readonly List<Intent> Broadcasts = new List<Intent>();
 		public static readonly List<Exception> Crashes = new List<Exception>();
@@ -305,11 +309,13 @@ namespace Android.Host
 			activity.PerformDestroy();
 		}
 
-		// The system answers for its own screens: Bluetooth on, location on, battery optimisation off.
+		// The system answers for its own screens: Bluetooth on, location on, battery optimisation off, the app chosen as mock location app.
 		internal static void SystemAnswered(Intent intent)
 		{
 			if (intent.Action == Android.Bluetooth.BluetoothAdapter.ActionRequestEnable)
 				Bluetooth.IsEnabled = true;
+			else if (intent.Action == Android.Provider.Settings.ActionApplicationDevelopmentSettings)
+				MockLocationApp = PackageName;
 			else if (intent.Action == Android.Gms.Common.Apis.Statuses.ActionResolution)
 				Location.IsLocationEnabled = true;
 			else if (intent.Action == Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations)
@@ -327,9 +333,20 @@ namespace Android.Host
 				Post(Deliver);
 				return;
 			}
+			// Like Android, an activity asks one set at a time: a request while one waits is cancelled (empty results).
+			lock (Sync)
+				if (!asking.Add(activity))
+				{
+					Post(() => activity.OnRequestPermissionsResult(requestCode, new string[0], new Permission[0]));
+					return;
+				}
 			Add(PromptList, new Prompt("Allow the app to " + string.Join(", ", missing) + "?", allow =>
 			{
-				lock (Sync) (allow ? GrantedPermissions : DeniedPermissions).UnionWith(missing);
+				lock (Sync)
+				{
+					asking.Remove(activity);
+					(allow ? GrantedPermissions : DeniedPermissions).UnionWith(missing);
+				}
 				Deliver();
 			}));
 		}
@@ -344,7 +361,12 @@ namespace Android.Host
 			lock (Sync) return GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
 		}
 
-		internal static void AddPrompt(string text, Action<bool> answer) => Add(PromptList, new Prompt(text, answer));
+		internal static Prompt AddPrompt(string text, Action<bool> answer)
+		{
+			var prompt = new Prompt(text, answer);
+			Add(PromptList, prompt);
+			return prompt;
+		}
 
 		// Services: started and bound by type; a binding made before the service runs connects once it is created.
 		static Type FindService(Intent intent)

@@ -41,6 +41,9 @@ namespace Brimeto.Ssi.Connection
 	{
 		public ConnectionSettings(ConnectionType connectionType, IEnumerable<IConnectionParameter> connectionParameters)
 		{
+			ConnectionParameters = connectionParameters;
 		}
+
+		public IEnumerable<IConnectionParameter> ConnectionParameters { get; }
 	}
 }

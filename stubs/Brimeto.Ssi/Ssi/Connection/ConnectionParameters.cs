@@ -13,10 +13,14 @@ namespace Brimeto.Ssi.Connection
 	}
 
 	/// <summary>
-	/// The link a driver talks to its receiver through (Bluetooth, serial port, TCP).
+	/// The link a driver talks to its receiver through (Bluetooth, serial port, TCP): opened to connect, closed to
+	/// disconnect; the connection is lost when it is no longer open.
 	/// </summary>
 	public interface ICommunicator
 	{
+		void Open();
+		bool IsOpen { get; }
+		void Close();
 	}
 
 	public interface IConnectionParameter

@@ -55,6 +55,17 @@ namespace Brimeto.Ssi.DriverManagement
 			}
 		}
 
+		/// <summary>
+		/// Takes back a licence a test handed in.
+		/// </summary>
+		public static void TakeBackLicense(string applicationId, string licenseName)
+		{
+			lock (heldLicenses)
+			{
+				heldLicenses.RemoveAll(l => l.ApplicationId == applicationId && l.LicenseName == licenseName);
+			}
+		}
+
 		public void SetBrimetoUser(string tid)
 		{
 		}

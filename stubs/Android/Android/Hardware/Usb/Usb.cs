@@ -52,6 +52,14 @@ namespace Android.Hardware.Usb
 		public UsbEndpoint GetEndpoint(int index) => endpoints[index];
 	}
 
+	// What a device's own firmware answers on an open connection (a stand-in's hook, not Android API).
+	public interface IUsbFirmware
+	{
+		int ControlTransfer(UsbAddressing requestType, int request, int value, int index, byte[] buffer, int offset, int length, int timeout);
+
+		int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int offset, int length, int timeout);
+	}
+
 	public class UsbDevice : Java.Lang.Object
 	{
 		readonly UsbInterface[] interfaces;
@@ -72,6 +80,7 @@ namespace Android.Hardware.Usb
 		public string ProductName { get; }
 		public string SerialNumber { get; }
 		public int InterfaceCount => interfaces.Length;
+		public IUsbFirmware Firmware { get; set; }
 
 		public UsbInterface GetInterface(int index) => interfaces[index];
 
@@ -94,11 +103,20 @@ namespace Android.Hardware.Usb
 		public string Serial { get; }
 	}
 
-	// An open connection. No firmware answers here, so transfers fail (-1) as with a device that does not respond.
+	// An open connection: the device's firmware answers the transfers; without firmware, or once the device is pulled out
+	// or the connection closed, they fail (-1) as with a device that does not respond.
 	public class UsbDeviceConnection : Java.Lang.Object
 	{
 		static int nextDescriptor = 100;
 		readonly HashSet<UsbInterface> claimed = new HashSet<UsbInterface>();
+		readonly UsbDevice device;
+
+		internal UsbDeviceConnection(UsbDevice device)
+		{
+			this.device = device;
+		}
+
+		IUsbFirmware Firmware => IsOpen && UsbManager.Instance.DeviceList.ContainsKey(device.DeviceName) ? device.Firmware : null;
 
 		public int FileDescriptor { get; } = nextDescriptor++;
 
@@ -108,11 +126,13 @@ namespace Android.Hardware.Usb
 
 		public bool ReleaseInterface(UsbInterface intf) => claimed.Remove(intf);
 
-		public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int length, int timeout) => -1;
+		public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int length, int timeout) => BulkTransfer(endpoint, buffer, 0, length, timeout);
 
-		public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int offset, int length, int timeout) => -1;
+		public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int offset, int length, int timeout) =>
+			Firmware?.BulkTransfer(endpoint, buffer, offset, length, timeout) ?? -1;
 
-		public int ControlTransfer(UsbAddressing requestType, int request, int value, int index, byte[] buffer, int offset, int length, int timeout) => -1;
+		public int ControlTransfer(UsbAddressing requestType, int request, int value, int index, byte[] buffer, int offset, int length, int timeout) =>
+			Firmware?.ControlTransfer(requestType, request, value, index, buffer, offset, length, timeout) ?? -1;
 
 		public void Close() => IsOpen = false;
 	}
@@ -128,6 +148,8 @@ namespace Android.Hardware.Usb
 		readonly Dictionary<string, UsbDevice> devices = new Dictionary<string, UsbDevice>();
 		readonly List<UsbAccessory> accessories = new List<UsbAccessory>();
 		readonly HashSet<Java.Lang.Object> permitted = new HashSet<Java.Lang.Object>();
+		// The open permission prompt of a device or accessory, and the requests waiting for its answer.
+		readonly Dictionary<Java.Lang.Object, (Prompt Prompt, List<Action<bool>> Waiting)> asked = new Dictionary<Java.Lang.Object, (Prompt, List<Action<bool>>)>();
 
 		public IDictionary<string, UsbDevice> DeviceList
 		{
@@ -146,13 +168,17 @@ namespace Android.Hardware.Usb
 			Phone.SendBroadcast(new Intent(ActionUsbDeviceAttached).PutExtra(ExtraDevice, device));
 		}
 
+		// A prompt still open for a device that is pulled out goes away, answered no.
 		public void Detach(UsbDevice device)
 		{
+			(Prompt Prompt, List<Action<bool>> Waiting) open;
 			lock (Phone.Sync)
 			{
 				devices.Remove(device.DeviceName);
 				permitted.Remove(device);
+				asked.TryGetValue(device, out open);
 			}
+			open.Prompt?.Answer(false);
 			Phone.SendBroadcast(new Intent(ActionUsbDeviceDetached).PutExtra(ExtraDevice, device));
 		}
 
@@ -183,26 +209,40 @@ namespace Android.Hardware.Usb
 
 		public void RequestPermission(UsbAccessory accessory, PendingIntent pi) => Request(accessory, ExtraAccessory, "Allow the app to access " + accessory.Model + "?", pi);
 
-		// The person is asked unless already allowed; the answer comes back through the pending intent.
+		// The person is asked unless already allowed, once while the question is open; the answer comes back through the pending intents.
 		void Request(Java.Lang.Object item, string extra, string question, PendingIntent pi)
 		{
-			void Answer(bool allow)
+			void Reply(bool allow) => pi.Send(new Intent().PutExtra(extra, item).PutExtra(ExtraPermissionGranted, allow));
+			bool allowed = false;
+			lock (Phone.Sync)
 			{
-				if (allow)
-					lock (Phone.Sync) permitted.Add(item);
-				pi.Send(new Intent().PutExtra(extra, item).PutExtra(ExtraPermissionGranted, allow));
+				if (asked.TryGetValue(item, out var open))
+					open.Waiting.Add(Reply);
+				else if (!permitted.Contains(item))
+					asked[item] = (Phone.AddPrompt(question, allow =>
+					{
+						List<Action<bool>> waiting;
+						lock (Phone.Sync)
+						{
+							if (allow)
+								permitted.Add(item);
+							waiting = asked[item].Waiting;
+							asked.Remove(item);
+						}
+						waiting.ForEach(reply => reply(allow));
+					}), new List<Action<bool>> { Reply });
+				else
+					allowed = true;
 			}
-			if (Permitted(item))
-				Answer(true);
-			else
-				Phone.AddPrompt(question, Answer);
+			if (allowed)
+				Reply(true);
 		}
 
 		public UsbDeviceConnection OpenDevice(UsbDevice device)
 		{
 			if (!Permitted(device))
 				throw new Java.Lang.SecurityException("User has not given permission to device " + device);
-			lock (Phone.Sync) return devices.ContainsKey(device.DeviceName) ? new UsbDeviceConnection() : null;
+			lock (Phone.Sync) return devices.ContainsKey(device.DeviceName) ? new UsbDeviceConnection(device) : null;
 		}
 	}
 }

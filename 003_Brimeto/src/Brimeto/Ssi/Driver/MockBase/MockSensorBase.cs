@@ -15,6 +15,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 	{
 		readonly Lazy<List<ISsiInterface>> interfaces;
 		volatile bool isConnectCanceled;
+		List<ICommunicator> links = new List<ICommunicator>();
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="MockSensorBase"/> class.
@@ -27,6 +28,14 @@ namespace Brimeto.Ssi.Driver.MockBase
 			// The features are created once, on first use, after the derived constructor has run;
 			// each of them subscribes to the simulator when it is created.
 			interfaces = new Lazy<List<ISsiInterface>>(() => CreateInterfaces().ToList());
+			// A link that closes while connected loses the connection.
+			simulator.InstrumentTimerTicks += (sender, e) =>
+			{
+				if (ConnectionState == ConnectionState.Connected && links.Any(l => !l.IsOpen))
+				{
+					SetConnectionState(ConnectionState.Error);
+				}
+			};
 		}
 
 		/// <summary>
@@ -50,7 +59,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 		public event EventHandler<SensorErrorEventArgs> ErrorOccurred;
 
 		/// <summary>
-		/// Creates a connection parameter; the simulator is reached whatever the parameters say.
+		/// Creates a connection parameter; the simulator is reached through the links the parameters name.
 		/// </summary>
 		public IConnectionParameter CreateConnectionParameter(ConnectionParameterType connectionParameterType)
 		{
@@ -76,7 +85,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 		public IAsyncResult BeginConnect(ConnectionSettings connectionSettings, AsyncCallback callback)
 		{
 			isConnectCanceled = false;
-			return AsyncOperation.Begin(Connect, callback);
+			return AsyncOperation.Begin(() => Connect(connectionSettings), callback);
 		}
 
 		/// <summary>
@@ -172,7 +181,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 		/// </summary>
 		protected abstract IEnumerable<ISsiInterface> CreateInterfaces();
 
-		void Connect()
+		void Connect(ConnectionSettings connectionSettings)
 		{
 			if (ConnectionState == ConnectionState.Connected)
 			{
@@ -188,6 +197,19 @@ namespace Brimeto.Ssi.Driver.MockBase
 				throw new OperationCanceledException("Connect has been canceled.");
 			}
 
+			// The links the parameters name (Bluetooth, serial port, TCP) are opened to reach the receiver.
+			links = connectionSettings.ConnectionParameters.Select(p => (p as IConnectionParameterExternalSettings)?.Communicator ?? (p as IConnectionParameterIPSettings)?.Communicator)
+				.Where(l => l != null).ToList();
+			try
+			{
+				links.ForEach(l => l.Open());
+			}
+			catch
+			{
+				SetConnectionState(ConnectionState.Disconnected);
+				throw;
+			}
+
 			// The features exist before the Connected event, so they see it.
 			_ = interfaces.Value;
 			OnConnected();
@@ -195,10 +217,11 @@ namespace Brimeto.Ssi.Driver.MockBase
 
 		void Disconnect(DisconnectMode disconnectMode)
 		{
-			if (ConnectionState != ConnectionState.Connected)
+			if (ConnectionState != ConnectionState.Connected && ConnectionState != ConnectionState.Error)
 			{
 				throw new NotConnectedException("Sensor is not connected.");
 			}
+			links.ForEach(l => l.Close());
 			if (disconnectMode == DisconnectMode.ResetReceiver)
 			{
 				Simulator.Reset();

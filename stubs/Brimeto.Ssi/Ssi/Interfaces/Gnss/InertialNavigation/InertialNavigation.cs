@@ -5,7 +5,8 @@ namespace Brimeto.Ssi.Interfaces.Gnss.InertialNavigation
 {
 	public enum InertialNavigationMode
 	{
-		Disabled
+		Disabled,
+		Enabled
 	}
 
 	public class ImuData
