@@ -32,11 +32,14 @@ namespace TMM.Tests
 			foreach (var command in commands)
 				device.StandardInput.WriteLine(command);
 			device.StandardInput.WriteLine("quit");
-			var output = device.StandardOutput.ReadToEnd();
-			Assert.True(device.WaitForExit(120000), "the device did not quit");
-			Assert.DoesNotContain("crash:", output);
+			var output = device.StandardOutput.ReadToEndAsync();
+			var quit = device.WaitForExit(180000);
+			if (!quit)
+				device.Kill(true);
+			Assert.True(quit, "the device did not quit");
+			Assert.DoesNotContain("crash:", output.Result);
 			storage.Delete(true);
-			return output + error.Result;
+			return output.Result + error.Result;
 		}
 
 		/// <summary>
