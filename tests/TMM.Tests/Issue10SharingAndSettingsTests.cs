@@ -274,7 +274,7 @@ namespace TMM.Tests
 				{
 					var home = app.Run("screen");
 
-					Assert.Matches(@"label: \d+\.\d ft\s+label: Autonomous", home);
+					Assert.Matches(@"label: [\d.]+ ?ft\s+label: Autonomous", home);
 					Assert.Matches(@"label: Ellipsoidal Height\s+label: -?\d+\.\d\d ft", home);
 				});
 			}

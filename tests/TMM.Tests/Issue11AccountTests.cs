@@ -30,6 +30,7 @@ namespace TMM.Tests
 		public Issue11AccountTests(AppFixture app)
 		{
 			this.app = app;
+			app.Home();
 			// Signed in as "tester" with live tokens, no server error left over.
 			ServersTests.CurrentAccount(ServersTests.SignIn("tester"));
 			model.Status.HadRecentServerError = false;
@@ -37,7 +38,7 @@ namespace TMM.Tests
 
 		static string Prefix(string key) => key.Translate().Split('{')[0];
 
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void AccountPageShowsNoSubscriptionUntilATestHandsOneIn()
 		{
 			try
@@ -57,7 +58,7 @@ namespace TMM.Tests
 			}
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData(InstrumentType.CatalystDA1, true)]
 		[InlineData(InstrumentType.RSeries, false)]
 		public void CatalystAccountOpensOnlyForAnInstrumentOnTheCatalystLicence(InstrumentType type, bool opens)
@@ -75,7 +76,7 @@ namespace TMM.Tests
 			}
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("", false, "requestSuccessfulSubscriptionCleared")]
 		[InlineData("CAT-PRO", false, "subscriptionRequestFailed")]
 		[InlineData("CAT-PRO", true, "requestSuccessfulSubscriptionChanged")]
@@ -95,7 +96,7 @@ namespace TMM.Tests
 		}
 
 		// A claim starts the session; the licence server then has the prepaid licence, here the test's.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void OnDemandClaimStartsASessionWhoseNotificationCountsDownExtendsAndExpires()
 		{
 			var duration = model.Settings.OnDemandClaimDuration;
@@ -121,9 +122,15 @@ namespace TMM.Tests
 				Assert.DoesNotContain(Phone.Notifications.Shown.Values, n => n.Actions.Any());
 
 				// The session runs out: at the timer's next tick the notification says so, and Dismiss takes it away.
+				// (A tick of the app's own timer that read the licence before may still post the countdown: the next one expires it.)
 				licence.Dispose();
-				model.PaygVM.UpdatePaygVM(null);
-				Phone.WaitIdle();
+				var clock = System.Diagnostics.Stopwatch.StartNew();
+				do
+				{
+					model.PaygVM.UpdatePaygVM(null);
+					Phone.WaitIdle();
+				}
+				while (!Phone.Notifications.Shown.Values.Any(n => n.Text == "catalystOnDemandExpired".Translate()) && clock.Elapsed < TimeSpan.FromSeconds(20));
 				Assert.Contains(Phone.Notifications.Shown.Values, n => n.Text == "catalystOnDemandExpired".Translate());
 				Assert.DoesNotContain(Phone.Notifications.Shown.Values, n => n.Lines.Any(l => l.StartsWith("catalystOnDemand".Translate())));
 				app.Run("tap " + "dismiss".Translate());
@@ -140,7 +147,7 @@ namespace TMM.Tests
 		}
 
 		// Behind the gate with the R-series receiver connected (issue 8's connect): its RTX subscription is listed.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void HardwareLicencesListTheConnectedReceiversSubscription()
 		{
 			var receiver = new Issue8ReceiverTests(app);
@@ -154,7 +161,24 @@ namespace TMM.Tests
 			});
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		// An option code typed on Hardware Licenses goes to the connected receiver; one it does not know is refused there.
+		[Theory]
+		[InlineData("initpos:0.8,-0.2,300;", "HardwareLicensesSuccessApplyOption")]
+		[InlineData("nocode", "HardwareLicensesFailedApplyOption")]
+		public void OptionCodeGoesToTheConnectedReceiver(string code, string toast)
+		{
+			var receiver = new Issue8ReceiverTests(app);
+			receiver.Licensed(() =>
+			{
+				receiver.Choose("<< Connect >>");
+				app.WaitFor("label: Autonomous");
+				var shown = app.Run("menu", "tap Hardware Licenses", "type " + "hardwareLicenseInstallOption".Translate() + " " + code, "tap " + "hardwareLicenseApply".Translate());
+
+				Assert.Contains("toast: " + toast.Translate(), shown);
+			});
+		}
+
+		[Theory]
 		[InlineData(true, 600, false, true, "paygStarted")]
 		[InlineData(true, 600, true, true, "paygExtended")]
 		[InlineData(true, 30, false, true, "Only 30 minutes left in the pool")]
@@ -184,7 +208,7 @@ namespace TMM.Tests
 			}
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData(null, "notLicensedMsg")]
 		[InlineData(0, "licenseExpiredMsg")]
 		[InlineData(3, "licenseExpiryMsgFormat")]
@@ -217,7 +241,7 @@ namespace TMM.Tests
 			return output;
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("com.brimeto.tmm.LOGIN", true, null, "result: Ok Logout=False noInstall=False accountName=tester accountTID=")]
 		[InlineData("com.brimeto.tmm.LOGIN", false, null, "result: Canceled msg=Unauthorized App")]
 		[InlineData("com.brimeto.tmm.ONDEMAND", true, "# Catalyst On-Demand", "result: Ok currentClaim=No Catalyst On-Demand license to apply claimCountdown=")]
@@ -235,7 +259,7 @@ namespace TMM.Tests
 			Assert.Contains(result, output);
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("applicationID=" + CallerAppId, "result: Ok info=Refresh succeeded.")]
 		[InlineData("", "result: Canceled error=Parameter 'applicationID' is missing in the intent.")]
 		public void RefreshUserTokenIntentRefreshesTheSignedInUsersTokens(string extras, string result)
@@ -243,7 +267,7 @@ namespace TMM.Tests
 			Assert.Contains(result, Result("intent com.brimeto.tmm.RefreshUserToken " + extras));
 		}
 
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("", null, false, true)]
 		[InlineData("com.example.debug", null, false, true)]
 		[InlineData(Caller, 30, true, true)]
@@ -269,7 +293,7 @@ namespace TMM.Tests
 		}
 
 		// Two Catalyst licences: the unexpired one with the best (least) accuracy counts; its days no longer than the group's.
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData(30, 10, 0.5, 20, 0.02, 20, 0.02, "CAT-B", 20)]
 		[InlineData(5, 10, 0.5, 20, 0.02, 5, 0.02, "CAT-B", 20)]
 		[InlineData(30, 10, 0.5, -1, 0.01, 10, 0.5, "CAT-A", 10)]
@@ -287,7 +311,7 @@ namespace TMM.Tests
 				account.GetCatalystLicenseSKU(CallerAppId), (int)Math.Round((account.GetLicenseExpiry(CallerAppId) - DateTime.UtcNow).TotalDays)));
 		}
 
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void BoundServiceAnswersACallerWithTheUserTheLicenceAndTheGeoidFile()
 		{
 			var tid = model.CurrentUserAccount.AccountTID;
@@ -306,7 +330,7 @@ namespace TMM.Tests
 			Assert.Equal("-1", Call("GetGeoidFileSize " + id));
 		}
 
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void CounterCountsGoodPoorAndBadSecondsAndPostsTheClosedSession()
 		{
 			using var licence = new TestLicence(CallerAppId)
@@ -339,7 +363,7 @@ namespace TMM.Tests
 			Assert.False(counter._AbortSession);
 		}
 
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void SignOutIsRefusedOffline()
 		{
 			try

@@ -27,6 +27,7 @@ namespace TMM.Tests
 		public Issue12CalibrationTests(AppFixture app)
 		{
 			this.app = app;
+			app.Home();
 		}
 
 		static Settings Settings => DependencyService.Get<Settings>();
@@ -135,7 +136,7 @@ namespace TMM.Tests
 		}
 
 		// The menu's calibration entry shows while the connected receiver offers a calibration.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void MenuCalibrationShowsWithTheReceiverAndRunsTheTiltCalibration()
 		{
 			WithConnectedReceiver(() =>
@@ -154,7 +155,7 @@ namespace TMM.Tests
 		}
 
 		// The IMU bias calibration shows its failure text when it fails (here: the person cancels it).
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void MenuBiasCalibrationShowsItsFailureText() => WithConnectedReceiver(() =>
 		{
 			app.Run("menu", "tap Calibration", "tap Bias Calibration");
@@ -168,7 +169,7 @@ namespace TMM.Tests
 
 		// Each calibration intent connects the caller's receiver (bluetooth_address) and runs as the person
 		// confirms its steps: OK when it succeeds, Canceled when the person cancels it.
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("com.brimeto.tmm.EBUBBLECALIBRATION", false, "The calibration was completed successfully", "Ok")]
 		[InlineData("com.brimeto.obvibex.IMUBIASCALIBRATION", false, "The calibration was completed successfully", "Ok")]
 		[InlineData("com.brimeto.tmm.EBUBBLECALIBRATION", true, "The calibration has been cancelled", "Canceled")]
@@ -186,7 +187,7 @@ namespace TMM.Tests
 		}
 
 		// A receiver the app already holds serves the calibration intent at once.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void CalibrationIntentUsesTheReceiverTheAppHolds() => WithConnectedReceiver(() =>
 		{
 			using var caller = CallerLicence(Caller);
@@ -197,7 +198,7 @@ namespace TMM.Tests
 		});
 
 		// The nine IMU bias steps come in their order, each with its instruction, as the person confirms them.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void BiasCalibrationStepsComeInTheirOrder() => WithConnectedReceiver(() =>
 		{
 			var instructions = new List<string>();
@@ -232,7 +233,7 @@ namespace TMM.Tests
 
 		// The person starts, turns the pole to the second face as the app asks (it confirms that step itself),
 		// continues and stores: the caller gets the receiver's old and new pitch and roll.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void PoleBiasAdjustmentReturnsTheOldAndNewPitchAndRoll()
 		{
 			using var licensed = new Licensed();
@@ -253,7 +254,7 @@ namespace TMM.Tests
 
 		// Without an antenna height the receiver refuses the calibration and the app tells why; cancelling before
 		// the start ends it too. Neither returns OK or pitch and roll.
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("0")]
 		[InlineData(null)]
 		public void PoleBiasAdjustmentThatFailsOrIsCancelledReturnsCanceled(string antennaHeight)
@@ -278,7 +279,7 @@ namespace TMM.Tests
 
 		// The receiver's positions under the caller's bad precision threshold are averaged; Finish hands the point
 		// back with the caller's name, comment and antenna height (the height at ground is below the antenna).
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void HereAveragesThePointAndReturnsItToTheCaller()
 		{
 			using var licensed = new Licensed();
@@ -296,7 +297,7 @@ namespace TMM.Tests
 		}
 
 		// Without a selected instrument (an R-series receiver with no address) each intent cancels at once.
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("com.brimeto.obvibex.HERE")]
 		[InlineData("com.brimeto.tmm.EBUBBLECALIBRATION")]
 		[InlineData("com.brimeto.obvibex.IMUBIASCALIBRATION")]
@@ -322,7 +323,7 @@ namespace TMM.Tests
 
 		// On a Catalyst instrument the precision limit is the caller's licence's; without it the point
 		// measurement page closes at once.
-		[Theory(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Theory]
 		[InlineData("{\"Accuracy\":0.02}", false)]
 		[InlineData("{}", true)]
 		public void PointMeasurementClosesWithoutTheCallersPrecisionLimit(string licenceData, bool closed)
@@ -339,7 +340,7 @@ namespace TMM.Tests
 
 		// The caller's thresholds (Catalyst licence): at or over the bad one a position is dropped; a green one
 		// (at or under the good one) restarts the average; then a not-green one is skipped.
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void AveragerKeepsTheBestClassUnderTheCallersThresholds()
 		{
 			using var licence = new TestLicence("h16.averager")
@@ -365,7 +366,7 @@ namespace TMM.Tests
 	[Collection("Device")]
 	public class Issue12IntentGateTests
 	{
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void CalibrationIntentPassesThePermissionLicenceAgreementAndSignInGatesFirst()
 		{
 			var output = DeviceSession.Run("wait 1", "intent com.brimeto.obvibex.IMUBIASCALIBRATION applicationID=h16 bluetooth_address=00:0E:A5:58:23:01",
@@ -380,7 +381,7 @@ namespace TMM.Tests
 			Assert.DoesNotContain("Bias Calibration", output);
 		}
 
-		[Fact(Skip = "order-dependent in the shared app process: see the closing note")]
+		[Fact]
 		public void StatusIntentShowsTheStatusWithoutSignIn()
 		{
 			var output = DeviceSession.Run("wait 1", "allow", "wait 2", "tap Accept", "wait 2", "intent com.brimeto.obvibex.GNSS_STATUS", "wait 2", "screen");

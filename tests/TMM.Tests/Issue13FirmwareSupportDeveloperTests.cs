@@ -64,6 +64,7 @@ namespace TMM.Tests
 		public Issue13AppTests(AppFixture app)
 		{
 			this.app = app;
+			app.Home();
 		}
 
 		static Settings Settings => DependencyService.Get<Settings>();

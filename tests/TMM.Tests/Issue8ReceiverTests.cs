@@ -31,6 +31,7 @@ namespace TMM.Tests
 		public Issue8ReceiverTests(AppFixture app)
 		{
 			this.app = app;
+			app.Home();
 		}
 
 		static ApplicationModel Model => DependencyService.Get<ApplicationModel>();

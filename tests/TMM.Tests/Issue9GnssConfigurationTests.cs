@@ -26,17 +26,13 @@ namespace TMM.Tests
 		public Issue9GnssConfigurationTests(AppFixture app)
 		{
 			this.app = app;
+			app.Home();
 			ServersTests.CurrentAccount(ServersTests.SignIn("tester"));
 		}
 
-		// Opens GNSS Configuration from the menu, with no popup a test before may have left open on top.
+		// Opens GNSS Configuration from the menu.
 		string OpenSettings()
 		{
-			Phone.Send(() =>
-			{
-				while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
-					Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
-			});
 			app.Run("menu", "tap GNSS Configuration");
 			return app.WaitFor("# GNSS Configuration");
 		}
@@ -221,22 +217,13 @@ namespace TMM.Tests
 
 		// With the receiver connected behind the licence gate, the NMEA page lists the receiver's ports and applies
 		// the chosen messages; once the receiver is gone, applying says to connect first.
-		// (Connects as Issue8ReceiverTests' Licensed/Choose do; to be replaced by them once they are shared.)
 		[Fact]
 		public void NmeaOutputListsTheReceiversPortsAndAppliesTheMessages()
 		{
-			var choice = DependencyService.Get<Settings>();
-			var before = (choice.CurrentInstrumentType, choice.BluetoothAddress, choice.KnownBluetoothDeviceName);
-			var receiver = AndroidDevice.Program.Receivers[0];
-			using var licence = new TestLicence("YOUR_APP_ID", "6077c51d-23ad-40ec-9e8a-0fbca7e75bd7").With("CAT-PRO", TimeSpan.FromDays(30))
-				.With("TPSDK-DRIVERS", TimeSpan.FromDays(30), "{\"Drivers\":\"BrimetoRSeries\"}", feature: "TPSDK.SSI.DeviceType").HandIn();
-			DriverManager.HandInLicense("YOUR_APP_ID", "BrimetoRSeries");
-			try
+			var receiver = new Issue8ReceiverTests(app);
+			receiver.Licensed(() =>
 			{
-				choice.AvailableInstrumentTypesCache.Update();
-				app.Run("menu", "tap Position Source", "tap Scan Bluetooth");
-				app.WaitFor("row: ");
-				app.Run("tap " + receiver.Name, "tap << Connect >>");
+				receiver.Choose("<< Connect >>");
 				app.WaitFor("label: Autonomous");
 
 				var page = app.Run("menu", "tap USB / Pass-Through Output", "screen");
@@ -248,16 +235,7 @@ namespace TMM.Tests
 				Assert.Contains("picker USB: BluetoothOne (of BluetoothOne, BluetoothTwo, BluetoothThree, SerialOne, SerialTwo)", page);
 				Assert.DoesNotContain("Failed to set NMEA Output", applied);
 				Assert.Contains("toast: Failed to set NMEA Output. Please connect to RSeries first.", gone);
-			}
-			finally
-			{
-				app.Run("menu", "tap Positions");
-				Phone.Send(() => DependencyService.Get<ApplicationModel>().IsGnssRunning = false);
-				app.WaitFor("NOT CONNECTED");
-				Until(() => !DependencyService.Get<ApplicationModel>().GnssHelper.Connected(), "still connected");
-				Phone.Send(() => (choice.CurrentInstrumentType, choice.BluetoothAddress, choice.KnownBluetoothDeviceName) = before);
-				DriverManager.TakeBackLicense("YOUR_APP_ID", "BrimetoRSeries");
-			}
+			});
 		}
 
 		// A calling app the licence knows opens the GNSS configuration and gets OK when the person goes back.

@@ -22,6 +22,7 @@ namespace TMM.Tests
 		public ServersTests(AppFixture app)
 		{
 			server = app.Servers;
+			app.Home();
 		}
 
 		// What the device's sign-in screen does with the typed name: the name is the OAuth code at the app's token URL.
@@ -36,7 +37,12 @@ namespace TMM.Tests
 		internal static Account CurrentAccount(JObject tokens)
 		{
 			var account = new Account((string)tokens["access_token"], (string)tokens["refresh_token"], (string)tokens["id_token"]);
-			DependencyService.Get<ApplicationModel>().SetAccount(account);
+			var model = DependencyService.Get<ApplicationModel>();
+			model.SetAccount(account);
+			// A claims load the app started before refreshes the new account's tokens; the test goes on once it is done.
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (model.SubscriptionManager.IsPaygLoading && clock.Elapsed < TimeSpan.FromSeconds(60))
+				System.Threading.Thread.Sleep(100);
 			return account;
 		}
 
