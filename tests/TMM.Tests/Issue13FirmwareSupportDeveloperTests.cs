@@ -79,6 +79,18 @@ namespace TMM.Tests
 			}
 		}
 
+		// Plugs the antenna in, allows it, turns the developer option on and starts the update, up to the boot loader's prompt.
+		void StartAntennaUpdate()
+		{
+			app.Run("menu", "tap Positions", "antenna in");
+			app.WaitFor("prompt: Allow the app to access Catalyst DA1");
+			app.Run("allow");
+			Phone.Send(() => Settings.AntennaFirmwareUpdate = true);
+			app.WaitFor("button: Update Firmware");
+			app.Run("tap Update Firmware");
+			app.WaitFor("prompt: Allow the app to access DFU boot loader");
+		}
+
 		// Pulls the antenna out, puts the developer option back and leaves an update screen that still shows.
 		void EndAntennaUpdate()
 		{
@@ -96,13 +108,7 @@ namespace TMM.Tests
 		{
 			try
 			{
-				app.Run("menu", "tap Positions", "antenna in");
-				app.WaitFor("prompt: Allow the app to access Catalyst DA1");
-				app.Run("allow");
-				Phone.Send(() => Settings.AntennaFirmwareUpdate = true);
-				app.WaitFor("button: Update Firmware");
-				app.Run("tap Update Firmware");
-				app.WaitFor("prompt: Allow the app to access DFU boot loader");
+				StartAntennaUpdate();
 				app.Run("allow");
 				app.WaitFor("prompt: Allow the app to access Installer");
 				app.Run("allow");
@@ -125,13 +131,7 @@ namespace TMM.Tests
 		{
 			try
 			{
-				app.Run("menu", "tap Positions", "antenna in");
-				app.WaitFor("prompt: Allow the app to access Catalyst DA1");
-				app.Run("allow");
-				Phone.Send(() => Settings.AntennaFirmwareUpdate = true);
-				app.WaitFor("button: Update Firmware");
-				app.Run("tap Update Firmware");
-				app.WaitFor("prompt: Allow the app to access DFU boot loader");
+				StartAntennaUpdate();
 				app.Run("antenna out");
 
 				app.WaitFor("button: Failed");
