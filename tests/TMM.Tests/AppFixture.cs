@@ -37,20 +37,24 @@ namespace TMM.Tests
 		/// <summary>
 		/// The person's commands, as typed at the device; returns what the device printed.
 		/// </summary>
-		public string Run(params string[] commands) => string.Concat(commands.Select(Device.Run));
+		public string Run(params string[] commands) => printed = string.Concat(commands.Select(Device.Run));
+
+		// What the device printed for the test's last commands: a toast or notification it reported there is not reported again.
+		string printed = "";
 
 		/// <summary>
-		/// Looks at the screen until it shows the text (20 s at most) and returns that screen.
+		/// Looks at what the test's last commands printed, then at the screen until it shows the text (20 s at most), and returns that.
 		/// </summary>
 		public string WaitFor(string text)
 		{
 			var clock = Stopwatch.StartNew();
-			string screen;
-			while (!(screen = Run("screen")).Contains(text))
+			string screen = printed;
+			while (!screen.Contains(text) && !(screen = Run("screen")).Contains(text))
 			{
 				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), $"no '{text}' on the screen:\n{screen}");
 				Thread.Sleep(200);
 			}
+			printed = "";
 			return screen;
 		}
 
