@@ -486,6 +486,7 @@ namespace TMM
                 if (resultCode == ActivityResultCode.OK)
                 {
                     DependencyService.Get<IMessage>().ShortAlert("connecting".Translate());
+                    AppModel.Status.HadRecentServerError = false;
                     RestartChecks();
                 }
                 else

@@ -7,7 +7,7 @@ namespace TMM
     {
         /// <summary>
         /// Set when a sign-in or token refresh failed on the server side, cleared by the next
-        /// successful one.
+        /// successful one or when the network gate lets the checks go on to sign-in again.
         /// </summary>
         public bool HadRecentServerError { get; set; }
     }

@@ -246,6 +246,7 @@ namespace TMM.Tests
 		[InlineData("com.brimeto.tmm.LOGIN", false, null, "result: Canceled msg=Unauthorized App")]
 		[InlineData("com.brimeto.tmm.ONDEMAND", true, "# Catalyst On-Demand", "result: Ok currentClaim=No Catalyst On-Demand license to apply claimCountdown=")]
 		[InlineData("com.brimeto.tmm.ONDEMAND", false, null, "result: Canceled msg=Unauthorized App")]
+		[InlineData("com.brimeto.obvibex.IMUBIASCALIBRATION", false, null, "result: Canceled msg=Unauthorized App")]
 		public void IntentsAnswerACallerTheLicenceKnowsAndRefuseOthers(string action, bool known, string page, string result)
 		{
 			using var licence = new TestLicence(CallerAppId).With("CAT-PRO", TimeSpan.FromDays(20)).HandIn();

@@ -148,6 +148,13 @@ namespace TMM.Tests
 
 				Assert.Contains("The calibration was completed successfully", shown);
 				Assert.Contains("button: Bias Calibration", app.Run("screen"));
+
+				// Issue 18: the pole bias calibration opens from the selection too; its start needs a float solution.
+				app.Run("tap Pole Bias Calibration");
+				app.WaitFor("entry Antenna height");
+				var poleBias = app.Run("screen");
+				Assert.Contains("entry Correction Status", poleBias);
+				Assert.Contains("button: Pole Bias Calibration (disabled)", poleBias);
 			});
 			app.Run("menu");
 			Until(menu => !menu.Contains("link: Calibration"));

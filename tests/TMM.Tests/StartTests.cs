@@ -46,5 +46,20 @@ namespace TMM.Tests
 			Assert.Contains("link: Positions", menu);
 			Assert.Contains("sign-in: entry user: \"\"", DeviceSession.LastScreen(output));
 		}
+
+		// Issue 17: a failed sign-in (no user name) shows the sign-in page again once, and a name then signs in.
+		[Fact]
+		public void EmptyUserNameShowsTheSignInPageAgain()
+		{
+			var output = DeviceSession.Run("wait 1", "allow", "wait 2", "tap Accept", "wait 3", "tap Sign in", "wait 2", "screen",
+				"type user carol", "tap Sign in", "wait 5", "screen");
+
+			var failed = output.Substring(output.IndexOf("> tap Sign in"), output.IndexOf("> type user") - output.IndexOf("> tap Sign in"));
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(failed, "toast: Connecting"));
+			Assert.Contains("sign-in: entry user: \"\"", failed);
+			var home = DeviceSession.LastScreen(output);
+			Assert.Contains("# Positions", home);
+			Assert.DoesNotContain("sign-in:", home);
+		}
 	}
 }

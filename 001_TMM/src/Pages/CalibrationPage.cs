@@ -36,6 +36,12 @@ namespace TMM.Pages
                 IsVisible = tpsdkHelper.IsBiasCalibrationSupported(),
                 IsEnabled = !tpsdkHelper.IsInertialNavigationModeOff()
             });
+            mainContentLayout.Children.Add(new Button
+            {
+                Text = "poleBiasCalibration".Translate(),
+                Command = ShowPoleBiasCalibrationCommand,
+                IsVisible = tpsdkHelper.IsPoleBiasCalibrationSupported()
+            });
 
             Content = new ScrollView { Orientation = ScrollOrientation.Vertical, Content = mainContentLayout };
         }

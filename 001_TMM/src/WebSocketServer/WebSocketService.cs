@@ -44,7 +44,9 @@ namespace TMM.WebSocketServer
             lock (instanceLock)
             {
                 if (Instance != null) return;
-                Instance = new WebSocketService();
+                // Created off the caller's (main) thread: the listener ties its work and cancellation
+                // to the SynchronizationContext it is created on, and its Stop would wait for them.
+                Instance = Task.Run(() => new WebSocketService()).Result;
                 Task.Run(Instance.AcceptClients);
             }
         }

@@ -33,8 +33,11 @@ namespace Android.App
 
 		public Task Finished => destroyed.Task;
 
+		// As on Android, the caller gets the result as it stood at Finish.
 		public void SetResult(Result resultCode, Intent data)
 		{
+			if (IsFinishing)
+				return;
 			ResultCode = resultCode;
 			ResultData = data;
 		}
