@@ -54,7 +54,7 @@ namespace TMM.Tests
 			var output = DeviceSession.Run("wait 1", "allow", "wait 2", "tap Accept", "wait 3", "tap Sign in", "wait 2", "screen",
 				"type user carol", "tap Sign in", "wait 5", "screen");
 
-			var failed = output.Substring(output.IndexOf("> tap Sign in"), output.IndexOf("> type user") - output.IndexOf("> tap Sign in"));
+			var failed = output[output.IndexOf("> tap Sign in")..output.IndexOf("> type user")];
 			Assert.Single(System.Text.RegularExpressions.Regex.Matches(failed, "toast: Connecting"));
 			Assert.Contains("sign-in: entry user: \"\"", failed);
 			var home = DeviceSession.LastScreen(output);
