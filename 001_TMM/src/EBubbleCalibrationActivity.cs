@@ -22,6 +22,8 @@ namespace TMM
 public class EBubbleCalibrationActivity : FormsAppCompatActivity
 {
     private ApplicationInstance appInstance;
+    private PowerManager.WakeLock wakeLock;
+    private Settings shelvedSettings;
 
 	protected override void OnCreate(Bundle bundle)
 	{
@@ -39,9 +41,10 @@ public class EBubbleCalibrationActivity : FormsAppCompatActivity
         appInstance.EnsureCalibrationHelperExists();
 
 		var settings = DependencyService.Get<Settings>();
-		// Settings are shelved here and restored in the finish action, so the instrument values
+		// Settings are shelved here and restored in the finish action or OnDestroy, so the instrument values
 		// below only last for this calibration.
 		settings.ShelveSettings();
+		shelvedSettings = settings;
 
 		// Set Instrument stuff, does not persist
 		if (Intent.HasExtra("bluetooth_address"))
@@ -51,11 +54,12 @@ public class EBubbleCalibrationActivity : FormsAppCompatActivity
 		}
 		
 		var pm = (PowerManager)GetSystemService(Context.PowerService);
-		// Keeps the screen on, dimmed, during calibration. The lock is released only in the finish
-		// action.
+		// Keeps the screen on, dimmed, during calibration. The lock is released in the finish
+		// action or OnDestroy.
 		var wl = pm.NewWakeLock(WakeLockFlags.ScreenDim, "DeviceManagerWakeLock");
 
 		wl.Acquire();
+		wakeLock = wl;
 
 		// Runs when the Forms app finishes. It releases the wake lock, restores settings and
 		// returns the results.
@@ -67,7 +71,11 @@ public class EBubbleCalibrationActivity : FormsAppCompatActivity
 				{
 					wl.Release();
 				}
-				settings.UnshelveSettings();
+				if (shelvedSettings != null)
+				{
+					shelvedSettings.UnshelveSettings();
+					shelvedSettings = null;
+				}
 				Result resultCode = result == ActivityResultCode.OK ? Result.Ok : Result.Canceled;
 				Intent intent = new Intent();
 				foreach (var pair in data)
@@ -107,6 +115,15 @@ public class EBubbleCalibrationActivity : FormsAppCompatActivity
 	protected override void OnDestroy()
 	{
 		OSSpecific_Android.OnActvityDestroy();
+		if (wakeLock != null && wakeLock.IsHeld)
+		{
+			wakeLock.Release();
+		}
+		if (shelvedSettings != null)
+		{
+			shelvedSettings.UnshelveSettings();
+			shelvedSettings = null;
+		}
 		// The instance is disposed before base.OnDestroy runs.
 		appInstance.Dispose();
 		base.OnDestroy();
