@@ -130,11 +130,12 @@ namespace TMM
             // The saved target epoch is always the reference epoch unless the frame was
             // ITRF2014_current; TargetReferenceFrameEpoch is never written.
             var targetReferenceFrameEpoch = Epoch.BuildReference();
-            // Changes the instance itself: after saving, TargetReferenceFrame is ITRF2014. Load
+            // ITRF2014_current is written as ITRF2014 with the current epoch. Load
             // turns it back into ITRF2014_current when the epoch is current.
+            var targetReferenceFrame = TargetReferenceFrame;
             if (TargetReferenceFrame == ReferenceFrameHelper.ReferenceFrameExt.ITRF2014_current)
             {
-                TargetReferenceFrame = ReferenceFrameHelper.ReferenceFrameExt.ITRF2014;
+                targetReferenceFrame = ReferenceFrameHelper.ReferenceFrameExt.ITRF2014;
                 targetReferenceFrameEpoch = Epoch.BuildCurrent();
             }
 
@@ -194,7 +195,7 @@ namespace TMM
             writer.WriteValue(IsSbasEnabled);
 
             writer.WritePropertyName("TargetReferenceFrame");
-            writer.WriteValue(ReferenceFrameHelper.ReferenceFrameToJSONString(TargetReferenceFrame));
+            writer.WriteValue(ReferenceFrameHelper.ReferenceFrameToJSONString(targetReferenceFrame));
 
             writer.WritePropertyName("TargetReferenceFrameEpoch");
             writer.WriteValue(targetReferenceFrameEpoch.GetStringToSave());
