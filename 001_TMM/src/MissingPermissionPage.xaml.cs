@@ -79,7 +79,7 @@ namespace TMM
             {
                 // Shown when Android reports the user already declined once, so the text explains
                 // why the permissions are needed.
-                DisplayText = "missingPermissionsRationale".Translate();
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => DisplayText = "missingPermissionsRationale".Translate());
             }
 
             // Request permissions needs the main thread
