@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using TMM.Model.BusinessLogic;
 using Xunit;
@@ -11,8 +12,9 @@ namespace TMM.Tests
 	[Collection("App")]
 	public class MountPointTableTests
 	{
-		// Answers one request on a loopback port with the reply; returns the records listed and the request sent.
-		static (MountPointRecord[] Records, string Request) Fetch(string reply, string user, string password)
+		// Answers one request on a loopback port with the reply, its first firstPart characters sent apart; returns the
+		// records listed and the request sent.
+		static (MountPointRecord[] Records, string Request) Fetch(string reply, string user, string password, int firstPart = 0)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -24,7 +26,10 @@ namespace TMM.Tests
 				var request = "";
 				while (!request.EndsWith("\r\n\r\n"))
 					request += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
-				stream.Write(Encoding.UTF8.GetBytes(reply));
+				stream.Write(Encoding.UTF8.GetBytes(reply[..firstPart]));
+				if (firstPart > 0)
+					Thread.Sleep(200);
+				stream.Write(Encoding.UTF8.GetBytes(reply[firstPart..]));
 				return request;
 			});
 			var records = MountPointTable.RetrieveMountPointList("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, user, password).ToArray();
@@ -32,10 +37,13 @@ namespace TMM.Tests
 			return (records, caster.Result);
 		}
 
-		[Fact]
-		public void SourceTableGivesItsValidStationRows()
+		// More than one 4096-byte read: the rows after the first chunk are read too, also when the first read holds only
+		// the start of the status line.
+		[Theory]
+		[InlineData(0)]
+		[InlineData(6)]
+		public void SourceTableGivesItsValidStationRows(int firstPart)
 		{
-			// More than one 4096-byte read: the rows after the first chunk are read too.
 			var generated = Enumerable.Range(0, 60).Select(i => $"GEN{i:00}").ToArray();
 			var reply = "SOURCETABLE 200 OK\r\nServer: NTRIP Caster 2.0.45/2.0\r\nContent-Type: text/plain\r\n\r\n" +
 				"CAS;caster.example.org;2101;Example;EX;0;DEU;50.00;8.00;0.0.0.0;0;http://caster.example.org\r\n" +
@@ -47,7 +55,7 @@ namespace TMM.Tests
 				string.Concat(generated.Select(name => $"STR;{name};Generated;RTCM 3.2;1004(1),1012(1);2;GPS+GLO;NET;DEU;50.00;10.00;0;0;sNTRIP;none;B;N;2400;\r\n")) +
 				"ENDSOURCETABLE\r\n";
 
-			var (records, request) = Fetch(reply, "user", "pass");
+			var (records, request) = Fetch(reply, "user", "pass", firstPart);
 
 			Assert.Equal(new[] { "FFMJ00DEU0", "WTZR00DEU0" }.Concat(generated), records.Select(r => r.MountPointName));
 			Assert.Equal(new[] { "FFMJ00DEU0", "RTCM 3.3", "GPS+GLO+GAL+BDS" }, records[0].ToArray());

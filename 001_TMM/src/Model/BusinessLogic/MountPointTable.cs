@@ -71,10 +71,10 @@ namespace TMM.Model.BusinessLogic
                         var bOutput = new Byte[read];
                         Array.Copy(buffer, 0, bOutput, 0, read);
                         result = result + Encoding.UTF8.GetString(bOutput);
-                        if (!FoundsourceTable)
+                        if (!FoundsourceTable && result.IndexOf("\r\n\r\n", StringComparison.Ordinal) != -1)
                         {
                             FoundsourceTable = true;
-                            // Only the first chunk is checked: if it does not contain SOURCETABLE
+                            // Checked once, when the headers are complete: if SOURCETABLE is missing
                             // the read stops there, but the reply is still checked for 401 below.
                             if (result.IndexOf(SOURCE_TABLE) == -1)
                             {
