@@ -71,7 +71,7 @@ namespace TMM
             // Missing connectivity only sets the status text; the fetch is still attempted.
             if (!DependencyService.Get<IOsSpecific>().HasNetworkConnectivity)
             {
-                viewModel.MountPointStatusText = StringExtensions.Translate("missingNetworkConnectivity");
+                Device.BeginInvokeOnMainThread(() => viewModel.MountPointStatusText = StringExtensions.Translate("missingNetworkConnectivity"));
             }
 
             // Fetches only for NTRIP with a server address and a non-zero port.
@@ -82,7 +82,7 @@ namespace TMM
                 // seconds to update mountpoint list".
                 if (secondsSinceFetchingStared < SecondsUntilFetchingMountPointTable)
                 {
-                    viewModel.MountPointStatusText = $"{SecondsUntilFetchingMountPointTable - secondsSinceFetchingStared} seconds to update mountpoint list";
+                    Device.BeginInvokeOnMainThread(() => viewModel.MountPointStatusText = $"{SecondsUntilFetchingMountPointTable - secondsSinceFetchingStared} seconds to update mountpoint list");
                     fetchingTask.Change(1000, System.Threading.Timeout.Infinite);
                     return;
                 }
@@ -91,7 +91,7 @@ namespace TMM
                     fetchingMountPointTable = true;
                     try
                     {
-                        viewModel.MountPointStatusText = "Fetching mountpoint list";
+                        Device.BeginInvokeOnMainThread(() => viewModel.MountPointStatusText = "Fetching mountpoint list");
                         var tableEntries = MountPointTable.RetrieveMountPointList(viewModel.ServerURL, viewModel.ServerPort, viewModel.ServerAccountName, viewModel.ServerAccountPassword);
                         // The results are materialised here, on the timer thread, before being
                         // handed to the main thread.
