@@ -124,18 +124,19 @@ namespace OBVIBEX
 
         public void Record(Position NewPos, String AntennaID)
         {
-            // Invalid positions and positions arriving before a session is created are dropped
-            // without taking the lock.
+            // Invalid positions are dropped without taking the lock. Positions arriving before a
+            // session is created are dropped.
             if (!NewPos.IsValid())
                 return;
 
+            AcquireWriteLock();
+
             if (CurrentSession == null)
             {
+                ReleaseWriteLock();
                 LOG.I("SESSION NOT STARTED!!!!!!");
                 return;
             }
-
-            AcquireWriteLock();
 
             NewDataRecorded = true;
 
@@ -221,9 +222,9 @@ namespace OBVIBEX
             try
             {
                 string json = dataToWrite?.ToString();
-                // An empty array serializes to "[]", length 2. It is not written, so the previous
-                // file stays.
-                if (!string.IsNullOrEmpty(json) && json.Length > 2)
+                // An empty array serializes to "[]", length 2. It is written too, so the previous
+                // file does not keep entries that are no longer held.
+                if (!string.IsNullOrEmpty(json))
                 {
                     // Data goes to a .tmp file first. The old file is deleted just before the
                     // move, so a failure between the two leaves only the .tmp file.
