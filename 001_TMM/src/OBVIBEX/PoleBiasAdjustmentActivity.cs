@@ -28,6 +28,8 @@ namespace OBVIBEX
 	public class PoleBiasAdjustmentActivity : FormsAppCompatActivity
 	{
 		private ApplicationInstance appInstance;
+		private PowerManager.WakeLock wakeLock;
+		private Settings shelvedSettings;
 
 		protected override void OnCreate(Bundle bundle)
 		{
@@ -44,9 +46,10 @@ namespace OBVIBEX
 
 			// Obtain Settings, currently used for two-boxes only
 			Settings settings = DependencyService.Get<Settings>();
-			// Current settings are saved here and restored in the finish action, so instrument
-			// changes made for this caller do not persist.
+			// Current settings are saved here and restored in the finish action or OnDestroy, so
+			// instrument changes made for this caller do not persist.
 			settings.ShelveSettings();
+			shelvedSettings = settings;
 
 			// For Two-boxes, the Bluetooth connection is made when the user starts the external app.  We'll configure here
 			if (Intent.HasExtra("bluetooth_address"))
@@ -60,10 +63,11 @@ namespace OBVIBEX
 
 			// Acquire the power manager 
 			PowerManager powerManager = (PowerManager)GetSystemService(Context.PowerService);
-			// Keeps the screen on for the whole adjustment. It is released only when the finish
-			// action runs.
+			// Keeps the screen on for the whole adjustment. It is released when the finish
+			// action runs or when the activity is destroyed.
 			PowerManager.WakeLock wl = powerManager.NewWakeLock(WakeLockFlags.ScreenDim, "FieldPointReceiver");
 			wl.Acquire();
+			wakeLock = wl;
 
 			appInstance.SetFinishInstanceAction((result, data) =>
 			{
@@ -73,6 +77,7 @@ namespace OBVIBEX
 
 				// Restores the settings shelved in OnCreate before the result is returned.
 				settings.UnshelveSettings();
+				shelvedSettings = null;
 
 				// This is the standard result code
 				Android.App.Result androidResult = result == ActivityResultCode.OK ? Android.App.Result.Ok : Android.App.Result.Canceled;
@@ -121,6 +126,15 @@ namespace OBVIBEX
 		protected override void OnDestroy()
 		{
 			OSSpecific_Android.OnActvityDestroy();
+
+			if (wakeLock != null && wakeLock.IsHeld)
+				wakeLock.Release();
+
+			if (shelvedSettings != null)
+			{
+				shelvedSettings.UnshelveSettings();
+				shelvedSettings = null;
+			}
 
 			appInstance.Dispose();
 
