@@ -1609,7 +1609,16 @@ namespace TMM
                     Context.RegisterReceiver(_bluetoothReceiver, filter);
                     // The receiver is registered before discovery starts so the started and found
                     // broadcasts are not missed. The started event resets the result list.
-                    BluetoothAdapter.DefaultAdapter.StartDiscovery();
+                    var adapter = BluetoothAdapter.DefaultAdapter;
+                    if (adapter == null || !adapter.StartDiscovery())
+                    {
+                        Context.UnregisterReceiver(_bluetoothReceiver);
+                        lock (BTScanningGuard)
+                        {
+                            _btScanningTask = null;
+                        }
+                        return new List<BluetoothDeviceInfo>();
+                    }
                     // this blocks until Discovery finished event is received.
                     BTScanningFinishedEvent.WaitOne();
                     Context.UnregisterReceiver(_bluetoothReceiver);
