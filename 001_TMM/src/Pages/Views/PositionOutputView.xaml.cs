@@ -62,6 +62,10 @@ namespace TMM.Pages.Views
                 // Nothing is saved here; the frame is written when the list picker reports a
                 // selection and loses focus.
                 case 2:
+                    if (ReferenceFramePicker.SelectedItem != null)
+                    {
+                        settings.GNSSTargetReferenceFrame = (ReferenceFrameHelper.ReferenceFrameExt)ReferenceFramePicker.SelectedItem;
+                    }
                     ShowReferenceFramePicker(true);
                     break;
             }
