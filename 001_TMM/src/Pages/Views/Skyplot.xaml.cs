@@ -44,20 +44,24 @@ namespace TMM.Pages.Views
         {
             if (e.OldItems != null)
             {
-                foreach (var eOldItem in e.OldItems)
+                var eOldItems = e.OldItems;
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    try
+                    foreach (var eOldItem in eOldItems)
                     {
-                        // A dot is found by its BindingContext being the removed satellite;
-                        // SingleOrDefault throws if two dots share one item, and the catch leaves
-                        // both in place.
-                        var view = SkyDrawLayout.Children.SingleOrDefault(x => x.BindingContext == eOldItem);
-                        if (view != null) SkyDrawLayout.Children.Remove(view);
+                        try
+                        {
+                            // A dot is found by its BindingContext being the removed satellite;
+                            // SingleOrDefault throws if two dots share one item, and the catch leaves
+                            // both in place.
+                            var view = SkyDrawLayout.Children.SingleOrDefault(x => x.BindingContext == eOldItem);
+                            if (view != null) SkyDrawLayout.Children.Remove(view);
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
-                    catch (Exception)
-                    {
-                    }
-                }
+                });
             }
 
             if (e.NewItems != null)
@@ -70,7 +74,7 @@ namespace TMM.Pages.Views
         private void AddItems(System.Collections.IList items)
         {
             // Collection changes may arrive off the UI thread, so dots are built on the main
-            // thread; removals above run on the calling thread.
+            // thread; removals above are queued on it too, keeping their order.
             Device.BeginInvokeOnMainThread(() =>
             {
                 foreach (var newItem in items)
