@@ -359,12 +359,18 @@ namespace TMM
         IsStarting = true;
         }
       string opmbl = string.Empty; // currently we request the mobile number client side, see also SettingsDrawer
-      // If this throws, IsStarting stays true and CanStartPayg stays false.
-      await PayAsYouGo.StartPayg(PaygClaim, opmbl);
-      UpdatePaygVM(null);
-      lock (this)
+      // If this throws, IsStarting is still reset so later attempts are possible.
+      try
         {
-        IsStarting = false;
+        await PayAsYouGo.StartPayg(PaygClaim, opmbl);
+        UpdatePaygVM(null);
+        }
+      finally
+        {
+        lock (this)
+          {
+          IsStarting = false;
+          }
         }
       }
 
