@@ -245,23 +245,23 @@ namespace TMM
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.Unknown:
             break;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.Sbas:
-            return 5;
+            return 2;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.BeaconDgps:
-            return 5;
+            return 2;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.Omnistar:
-            return 5;
+            return 3;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.Wadgps:
             return 3;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.RtkFloat:
             return 4;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.Fixed:
-            return 4;
+            return 5;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.OtfFixed:
-            return 2;
+            return 5;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.Itra:
             return 4;
           case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.None:
-            return 4;
+            return 1;
           }
         // Unknown and any unlisted type fall to the lowest rank, 1.
         return 1;

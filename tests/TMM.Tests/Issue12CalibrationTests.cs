@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.Host;
 using Brimeto.Ssi.DriverManagement;
+using Brimeto.Ssi.Interfaces.Gnss.Positioning;
 using TMM.Model;
 using TMM.Pages.Views;
 using Xamarin.Forms;
@@ -346,7 +347,8 @@ namespace TMM.Tests
 		}
 
 		// The caller's thresholds (Catalyst licence): at or over the bad one a position is dropped; a green one
-		// (at or under the good one) restarts the average; then a not-green one is skipped.
+		// (at or under the good one) restarts the average; then a not-green one is skipped. A better solution type
+		// restarts it too, and a worse one is skipped.
 		[Fact]
 		public void AveragerKeepsTheBestClassUnderTheCallersThresholds()
 		{
@@ -363,6 +365,15 @@ namespace TMM.Tests
 			});
 
 			Assert.Equal(new[] { 0, 1, 2, 1, 1, 2 }, counts);
+
+			// A fixed RTK average is not restarted by an SBAS position, which is skipped.
+			var fixedCounts = new[] { SolutionType.Fixed, SolutionType.Sbas, SolutionType.Fixed }.Select(type =>
+			{
+				processor.ProcessPosition(new Position { Latitude = 52, Longitude = 21, Height = 100, HPrecision = 0.03, VPrecision = 0.03, SolutionType = type });
+				return instance.PointAveragerData.PointCount;
+			});
+
+			Assert.Equal(new[] { 1, 1, 2 }, fixedCounts);
 		}
 	}
 
