@@ -103,7 +103,7 @@ namespace Brimeto.Ssi.Driver.MockBase.Features
             {
                 TurningState = TurningState.Stopping;
                 _sensor.Simulator.StopJoystick();
-                TurningState = TurningState.Error;
+                TurningState = TurningState.Stopped;
             }
             catch
             {
