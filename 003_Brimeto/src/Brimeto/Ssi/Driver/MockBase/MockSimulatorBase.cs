@@ -539,7 +539,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 			EventHandler onInstrumentTimerTicksLocalCopy = this.InstrumentTimerTicks;
 			if (onInstrumentTimerTicksLocalCopy != null)
 			{
-				this.InstrumentTimerTicks(this, EventArgs.Empty);
+				onInstrumentTimerTicksLocalCopy(this, EventArgs.Empty);
 			}
 
 			// this object should always be an endless spinning top
@@ -549,9 +549,10 @@ namespace Brimeto.Ssi.Driver.MockBase
 
 			// The tilt event fires after the angles are updated, so its reading reflects the new
 			// pointing.
-			if (TiltChanged != null)
+			EventHandler<TiltChangedEventArgs> tiltChangedLocalCopy = TiltChanged;
+			if (tiltChangedLocalCopy != null)
 			{
-				TiltChanged(this, new TiltChangedEventArgs(this.GetTilt()));
+				tiltChangedLocalCopy(this, new TiltChangedEventArgs(this.GetTilt()));
 			}
 		}
 
