@@ -318,7 +318,7 @@ namespace BuildInfo
     {
       _mockSensor.ThrowSensorErrors();
       SurveyState = SurveyState.ENDING;
-      _mockSensor.Simulator.ResumeReferenceStation();
+      _mockSensor.Simulator.StopReferenceStation();
       SurveyState = SurveyState.ENDED;
       // This method always ends by throwing after the state is set to ENDED. Callers receive the
       // cancellation as an OperationCanceledException, never as a normal return.
