@@ -28,6 +28,8 @@ namespace OBVIBEX
 	public class ImuCalibrationActivity : FormsAppCompatActivity
 	{
 		private ApplicationInstance appInstance;
+		private PowerManager.WakeLock wakeLock;
+		private Settings shelvedSettings;
 
 		protected override void OnCreate(Bundle bundle)
 		{
@@ -44,9 +46,10 @@ namespace OBVIBEX
 
             // For RSeries, the Bluetooth connection is made when the user starts the external app.  We'll configure here
             Settings settings = DependencyService.Get<Settings>();
-            // The current settings are shelved and later restored in the finish action, so the
-            // R-series override below lasts only for this session.
+            // The current settings are shelved and later restored in the finish action or
+            // OnDestroy, so the R-series override below lasts only for this session.
             settings.ShelveSettings();
+            shelvedSettings = settings;
             if (Intent.HasExtra("bluetooth_address"))
             {
                 // The caller's bluetooth_address selects an R-series receiver at that address.
@@ -56,9 +59,11 @@ namespace OBVIBEX
 
 			// Acquire the power manager 
 			PowerManager powerManager = (PowerManager)GetSystemService(Context.PowerService);
-			// Dimmed screen stays on during calibration until the finish action releases it.
+			// Dimmed screen stays on during calibration until the finish action or OnDestroy
+			// releases it.
 			PowerManager.WakeLock wl = powerManager.NewWakeLock(WakeLockFlags.ScreenDim, "FieldPointReceiver");
 			wl.Acquire();
+			wakeLock = wl;
 
 			appInstance.SetFinishInstanceAction((result, data) =>
 			{
@@ -68,6 +73,7 @@ namespace OBVIBEX
 
                 // Undoes ShelveSettings from OnCreate, after the wake lock is released.
                 settings.UnshelveSettings();
+                shelvedSettings = null;
 
                 // This is the standard result code
                 Result androidResult = result == ActivityResultCode.OK ? Result.Ok : Result.Canceled;
@@ -116,6 +122,15 @@ namespace OBVIBEX
 		protected override void OnDestroy()
 		{
 			OSSpecific_Android.OnActvityDestroy();
+
+			if (wakeLock != null && wakeLock.IsHeld)
+				wakeLock.Release();
+
+			if (shelvedSettings != null)
+			{
+				shelvedSettings.UnshelveSettings();
+				shelvedSettings = null;
+			}
 
 			appInstance.Dispose();
 
