@@ -28,6 +28,7 @@ namespace OBVIBEX
     public class HereActivity : FormsAppCompatActivity
     {
 		private ApplicationInstance appInstance;
+		private PowerManager.WakeLock wakeLock;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -76,10 +77,11 @@ namespace OBVIBEX
 
             // Acquire the power manager
             PowerManager powerManager = (PowerManager)GetSystemService(Context.PowerService);
-            // Keeps the screen on (dimmed) for the whole measurement. It is released only in the
-            // finish action below.
+            // Keeps the screen on (dimmed) for the whole measurement. It is released in the
+            // finish action below or in OnDestroy.
             PowerManager.WakeLock wl = powerManager.NewWakeLock(WakeLockFlags.ScreenDim, "FieldPointReceiver");
             wl.Acquire();
+            wakeLock = wl;
 
             appInstance.SetFinishInstanceAction((result, data) =>
             {
@@ -135,6 +137,9 @@ namespace OBVIBEX
         protected override void OnDestroy()
         {
             OSSpecific_Android.OnActvityDestroy();
+
+            if (wakeLock != null && wakeLock.IsHeld)
+                wakeLock.Release();
 
             // Disposed before base.OnDestroy, while the activity is still intact.
             appInstance.Dispose();
