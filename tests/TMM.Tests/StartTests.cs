@@ -47,7 +47,7 @@ namespace TMM.Tests
 			Assert.Contains("sign-in: entry user: \"\"", DeviceSession.LastScreen(output));
 		}
 
-		// Issue 17: a failed sign-in (no user name) shows the sign-in page again once, and a name then signs in.
+		// A failed sign-in (no user name) shows the sign-in page again once, and a name then signs in.
 		[Fact]
 		public void EmptyUserNameShowsTheSignInPageAgain()
 		{

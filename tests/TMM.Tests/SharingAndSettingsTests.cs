@@ -14,23 +14,23 @@ using Xunit;
 namespace TMM.Tests
 {
 	/// <summary>
-	/// Issue 10: mock-location sharing, the WebSocket position stream, the distance unit and battery
+	/// Mock-location sharing, the WebSocket position stream, the distance unit and battery
 	/// optimisation, on the app shared by the "App" collection.
 	/// </summary>
 	[Collection("App")]
-	public class Issue10SharingAndSettingsTests
+	public class SharingAndSettingsTests
 	{
 		const string SetupButton = "Set Up GNSS Sharing is required for Android 13 or above for Catalyst corrections with third-party applications.";
 		const string ShareSwitch = "Share GNSS information from the Catalyst service with other applications on this device using the Android system's built in Mock Locations. NOTE: This feature is not recommended. GNSS Receivers are not built to be treated as a mock GNSS in the first place, using this feature may cause other applications to react unexpectedly, use at your own risk.";
 		readonly AppFixture app;
 
-		public Issue10SharingAndSettingsTests(AppFixture app)
+		public SharingAndSettingsTests(AppFixture app)
 		{
 			this.app = app;
-			receiver = new Issue8ReceiverTests(app);
+			receiver = new ReceiverTests(app);
 		}
 
-		readonly Issue8ReceiverTests receiver;
+		readonly ReceiverTests receiver;
 
 		// The R-series receiver connected behind the licence gate, until the home page shows its fix.
 		void Connected(Action body) => receiver.Licensed(() =>

@@ -17,10 +17,10 @@ using Xunit;
 namespace TMM.Tests
 {
 	/// <summary>
-	/// Issue 13 on a fresh device: the permission page's explanation and the developer gateway's lock-out.
+	/// On a fresh device: the permission page's explanation and the developer gateway's lock-out.
 	/// </summary>
 	[Collection("Device")]
-	public class Issue13DeviceTests
+	public class PermissionAndDeveloperGatewayTests
 	{
 		static readonly string[] SignedIn = { "wait 1", "allow", "wait 2", "tap Accept", "wait 3", "type user alice", "tap Sign in", "wait 5" };
 		static readonly string[] Gateway = { "menu", "tap Info", "wait 1", "tap Info", "tap Info", "tap Info", "tap Info", "tap Info", "wait 1" };
@@ -53,15 +53,15 @@ namespace TMM.Tests
 	}
 
 	/// <summary>
-	/// Issue 13 in the running app: the DA1 antenna update over USB, the support e-mail, about and help,
+	/// In the running app: the DA1 antenna update over USB, the support e-mail, about and help,
 	/// developer settings.
 	/// </summary>
 	[Collection("App")]
-	public class Issue13AppTests
+	public class FirmwareSupportDeveloperTests
 	{
 		readonly AppFixture app;
 
-		public Issue13AppTests(AppFixture app)
+		public FirmwareSupportDeveloperTests(AppFixture app)
 		{
 			this.app = app;
 			app.Home();
@@ -310,7 +310,7 @@ namespace TMM.Tests
 		[Fact]
 		public void SupportMailCarriesTheZippedLogs()
 		{
-			var tpsdkLog = Path.Combine(AndroidTPSDKHelper.GetTpsdkLogFilePath(), "issue13.log");
+			var tpsdkLog = Path.Combine(AndroidTPSDKHelper.GetTpsdkLogFilePath(), "receiver.log");
 			File.WriteAllText(tpsdkLog, "driver log");
 			try
 			{
@@ -322,8 +322,8 @@ namespace TMM.Tests
 				var zip = mail.Substring(mail.IndexOf(" | attachment ") + " | attachment ".Length).Replace(" (zip)", "");
 				using var archive = new ZipFile(zip);
 				var entries = archive.Cast<ZipEntry>().ToDictionary(e => e.Name);
-				Assert.Equal(new[] { "TMM_Log.txt", "issue13.log" }, entries.Keys.Where(n => n != "TMM_Log.old.txt").OrderBy(n => n, StringComparer.Ordinal));
-				using var entry = new StreamReader(archive.GetInputStream(entries["issue13.log"]));
+				Assert.Equal(new[] { "TMM_Log.txt", "receiver.log" }, entries.Keys.Where(n => n != "TMM_Log.old.txt").OrderBy(n => n, StringComparer.Ordinal));
+				using var entry = new StreamReader(archive.GetInputStream(entries["receiver.log"]));
 				Assert.Equal("driver log", entry.ReadToEnd());
 			}
 			finally
@@ -355,7 +355,7 @@ namespace TMM.Tests
 		[Fact]
 		public void DeveloperSettingsOpenedByCodeSetServerTypeAndLogging()
 		{
-			var tpsdkLog = Path.Combine(AndroidTPSDKHelper.GetTpsdkLogFilePath(), "issue13.log");
+			var tpsdkLog = Path.Combine(AndroidTPSDKHelper.GetTpsdkLogFilePath(), "receiver.log");
 			File.WriteAllText(tpsdkLog, "driver log");
 			try
 			{

@@ -15,17 +15,17 @@ using Xunit;
 namespace TMM.Tests
 {
 	/// <summary>
-	/// Issue 12: the calibrations, point measurement and the status and calibration intents, behind the
+	/// The calibrations, point measurement and the status and calibration intents, behind the
 	/// licence gate on the app shared by the "App" collection.
 	/// </summary>
 	[Collection("App")]
-	public class Issue12CalibrationTests
+	public class CalibrationTests
 	{
 		const string Caller = "h16.caller";
 		static readonly string Receiver = AndroidDevice.Program.Receivers[0].Address;
 		readonly AppFixture app;
 
-		public Issue12CalibrationTests(AppFixture app)
+		public CalibrationTests(AppFixture app)
 		{
 			this.app = app;
 			app.Home();
@@ -116,10 +116,10 @@ namespace TMM.Tests
 
 		string AnswerUntilResult(string shown = "") => AnswerDialogsUntil("result:", shown);
 
-		// The receiver connected as issue 8's tests connect it, then the test; the receiver's clean-up is theirs.
+		// The receiver connected as the receiver tests connect it, then the test; the receiver's clean-up is theirs.
 		void WithConnectedReceiver(Action test)
 		{
-			var receiver = new Issue8ReceiverTests(app);
+			var receiver = new ReceiverTests(app);
 			receiver.Licensed(() =>
 			{
 				receiver.Choose("<< Connect >>");
@@ -150,7 +150,7 @@ namespace TMM.Tests
 				Assert.Contains("The calibration was completed successfully", shown);
 				Assert.Contains("button: Bias Calibration", app.Run("screen"));
 
-				// Issue 18: the pole bias calibration opens from the selection too; its start needs a float solution.
+				// The pole bias calibration opens from the selection too; its start needs a float solution.
 				app.Run("tap Pole Bias Calibration");
 				app.WaitFor("entry Antenna height");
 				var poleBias = app.Run("screen");
@@ -378,11 +378,11 @@ namespace TMM.Tests
 	}
 
 	/// <summary>
-	/// Issue 12 on a fresh device: the intents go through the permission, licence agreement and sign-in gates
+	/// On a fresh device: the intents go through the permission, licence agreement and sign-in gates
 	/// first; the status intent needs no sign-in.
 	/// </summary>
 	[Collection("Device")]
-	public class Issue12IntentGateTests
+	public class IntentGateTests
 	{
 		[Fact]
 		public void CalibrationIntentPassesThePermissionLicenceAgreementAndSignInGatesFirst()

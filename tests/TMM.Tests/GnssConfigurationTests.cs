@@ -18,12 +18,12 @@ namespace TMM.Tests
 	// CORRECTIONSOURCESETTINGS intent. The correction settings are sealed with the redacted Crypto secret, so every
 	// save ends in the app's saving error and every load in its defaults: what a page chose lives only in memory.
 	[Collection("App")]
-	public class Issue9GnssConfigurationTests
+	public class GnssConfigurationTests
 	{
 		readonly AppFixture app;
 		readonly CorrectionSettings settings = DependencyService.Get<Settings>().CorrectionSettings;
 
-		public Issue9GnssConfigurationTests(AppFixture app)
+		public GnssConfigurationTests(AppFixture app)
 		{
 			this.app = app;
 			app.Home();
@@ -220,7 +220,7 @@ namespace TMM.Tests
 		[Fact]
 		public void NmeaOutputListsTheReceiversPortsAndAppliesTheMessages()
 		{
-			var receiver = new Issue8ReceiverTests(app);
+			var receiver = new ReceiverTests(app);
 			receiver.Licensed(() =>
 			{
 				receiver.Choose("<< Connect >>");

@@ -16,7 +16,7 @@ namespace TMM.Tests
 {
 	// Account, subscriptions, pay-as-you-go, licences, the intents and the bound service for other apps, usage upload.
 	[Collection("App")]
-	public class Issue11AccountTests
+	public class AccountTests
 	{
 		// The other app on the device and the app id it calls with.
 		const string Caller = "com.example.caller";
@@ -27,7 +27,7 @@ namespace TMM.Tests
 		readonly AppFixture app;
 		readonly ApplicationModel model = DependencyService.Get<ApplicationModel>();
 
-		public Issue11AccountTests(AppFixture app)
+		public AccountTests(AppFixture app)
 		{
 			this.app = app;
 			app.Home();
@@ -146,11 +146,11 @@ namespace TMM.Tests
 			}
 		}
 
-		// Behind the gate with the R-series receiver connected (issue 8's connect): its RTX subscription is listed.
+		// Behind the gate with the R-series receiver connected (the receiver tests' connect): its RTX subscription is listed.
 		[Fact]
 		public void HardwareLicencesListTheConnectedReceiversSubscription()
 		{
-			var receiver = new Issue8ReceiverTests(app);
+			var receiver = new ReceiverTests(app);
 			receiver.Licensed(() =>
 			{
 				Assert.Contains("label: " + "hardwareLicenseNotAvailableConnect".Translate(), app.Run("menu", "tap Hardware Licenses", "screen"));
@@ -167,7 +167,7 @@ namespace TMM.Tests
 		[InlineData("nocode", "HardwareLicensesFailedApplyOption")]
 		public void OptionCodeGoesToTheConnectedReceiver(string code, string toast)
 		{
-			var receiver = new Issue8ReceiverTests(app);
+			var receiver = new ReceiverTests(app);
 			receiver.Licensed(() =>
 			{
 				receiver.Choose("<< Connect >>");

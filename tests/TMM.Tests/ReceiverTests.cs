@@ -18,7 +18,7 @@ namespace TMM.Tests
 	/// status and sky plot, with the simulated R-series receiver the device has paired.
 	/// </summary>
 	[Collection("App")]
-	public class Issue8ReceiverTests
+	public class ReceiverTests
 	{
 		// The app id of the receiver's licence checks and of its driver manager, and the device product the
 		// instrument types are licensed for.
@@ -28,7 +28,7 @@ namespace TMM.Tests
 		static readonly Android.Bluetooth.BluetoothDevice Receiver = Device.Receivers[0];
 		readonly AppFixture app;
 
-		public Issue8ReceiverTests(AppFixture app)
+		public ReceiverTests(AppFixture app)
 		{
 			this.app = app;
 			app.Home();
@@ -254,7 +254,7 @@ namespace TMM.Tests
 	/// opens its store page.
 	/// </summary>
 	[Collection("Device")]
-	public class Issue8CompanionAppTests
+	public class CompanionAppTests
 	{
 		[Fact]
 		public void InstallSoftwareOpensTheStorePageOfTheMissingService()
