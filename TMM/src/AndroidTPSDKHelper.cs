@@ -358,6 +358,7 @@ namespace TMM
             catch (Exception e)
             {
                 LOG.E("Adding Mock Location", e);
+                locationManager = null;
                 return;
             }
         }

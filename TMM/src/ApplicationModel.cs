@@ -459,9 +459,10 @@ namespace TMM
           }
 
           // When the satellite list is unchanged, this returns before the counts are rebuilt and
-          // before the update events fire; only the summary above is refreshed.
+          // before the satellite update event fires; the summary above and the accuracy are refreshed.
           if (!last.SatelliteListChanged)
           {
+            OnUpdateAccuracyEvent();
             return;
           }
 

@@ -59,10 +59,10 @@ namespace TMM
 
         public static ReferenceFrame ConvertReferenceFrame(ReferenceFrameExt value)
         {
-            // ITRF2014_current has no same-named ReferenceFrame member and is mapped to ITRF2005
-            // instead.
+            // ITRF2014_current has no same-named ReferenceFrame member and is mapped to ITRF2014;
+            // the current epoch travels separately.
             if (value == ReferenceFrameExt.ITRF2014_current)
-                return ReferenceFrame.ITRF2005;
+                return ReferenceFrame.ITRF2014;
 
             // Throws ArgumentException for any member whose name is missing from ReferenceFrame.
             return (ReferenceFrame)Enum.Parse(typeof(ReferenceFrame), value.ToString());

@@ -150,7 +150,7 @@ namespace TMM.Tests
 				Assert.Contains("The calibration was completed successfully", shown);
 				Assert.Contains("button: Bias Calibration", app.Run("screen"));
 
-				// The pole bias calibration opens from the selection too; its start needs a float solution.
+				// The pole bias calibration opens from the selection too; its start needs a float or fixed solution.
 				app.Run("tap Pole Bias Calibration");
 				app.WaitFor("entry Antenna height");
 				var poleBias = app.Run("screen");
@@ -225,7 +225,7 @@ namespace TMM.Tests
 				"PlaceReceiverOnLeft", "PlaceReceiverUpsideDown", "PlaceReceiverUpright", "FinishBiasCalibration" }.Select(StringExtensions.Translate), instructions);
 		});
 
-		// The simulated receiver gives no float solution, so the start button stays disabled as written; the
+		// The simulated receiver gives no float or fixed solution here, so the start button stays disabled as written; the
 		// antenna height and the start go through the view's own binding and command.
 		void StartPoleBias(string antennaHeight)
 		{
@@ -258,6 +258,29 @@ namespace TMM.Tests
 			Assert.True(extras.Success, shown);
 			Assert.Equal(new[] { 0.0, 0.0 }, new[] { extras.Groups[1], extras.Groups[2] }.Select(g => double.Parse(g.Value)));
 			Assert.All(new[] { extras.Groups[3], extras.Groups[4] }, g => Assert.InRange(Math.Abs(double.Parse(g.Value)), 1e-9, 0.005));
+		}
+
+		// A fixed solution is a good enough correction for the pole bias calibration, as a float one is.
+		[Fact]
+		public void PoleBiasCorrectionIsOkWithAFixedSolution()
+		{
+			using var licensed = new Licensed();
+			app.Run($"intent com.brimeto.obvibex.POLEBIASADJUSTMENT applicationID={Caller} bluetooth_address={Receiver}");
+			app.WaitFor("entry Antenna height");
+			var ok = false;
+			Phone.Send(() =>
+			{
+				var calibration = (PoleBiasCalibration)Find<PoleBiasCalibrationView>(Application.Current.MainPage).BindingContext;
+				calibration.PropertyChanged += (sender, e) => ok |= calibration.CorrectionIsOk;
+				DependencyService.Get<ApplicationModel>().LatestPosition = new Position
+				{
+					Latitude = 52.2297, Longitude = 21.0122, Height = 130.5, HPrecision = 0.02, SolutionType = SolutionType.FixedRtk,
+				};
+			});
+			Phone.WaitIdle();
+
+			Assert.True(ok);
+			Assert.Matches("result: Canceled\r?\n", AnswerUntilResult(app.Run("tap Cancel")));
 		}
 
 		// Without an antenna height the receiver refuses the calibration and the app tells why; cancelling before

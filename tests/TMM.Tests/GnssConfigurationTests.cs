@@ -157,6 +157,27 @@ namespace TMM.Tests
 			}
 		}
 
+		// A coordinate database that cannot be read lists no geoid model instead of failing.
+		[Fact]
+		public void UnreadableCoordinateDatabaseListsNoGeoid()
+		{
+			var cache = typeof(GeoData).GetField("geoidModelCache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			var database = Path.Combine(GeoData.StorageLocation, "CoordSystemDatabase.xml");
+			var kept = File.ReadAllText(database);
+			try
+			{
+				cache.SetValue(null, null);
+				File.WriteAllText(database, "<not a database");
+
+				Assert.Empty(new GeoData().AvailableGeoidModels);
+			}
+			finally
+			{
+				File.WriteAllText(database, kept);
+				cache.SetValue(null, null);
+			}
+		}
+
 		// A download reports its progress up to the file's size and writes the grid and its MD5; the grid is then up to
 		// date until the server has a newer one.
 		[Fact]

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Brimeto.Ssi;
+using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Satellites;
 using Brimeto.Ssi.Interfaces.Gnss;
 using Brimeto.Ssi.Interfaces.Gnss.NMEAOutput;
 using Brimeto.Ssi.Interfaces.Gnss.Positioning;
 using Brimeto.Ssi.Interfaces.Gnss.Rtk;
+using Brimeto.Ssi.Interfaces.Gnss.Satellites;
 using Xunit;
 
 namespace TMM.Tests
@@ -103,6 +106,20 @@ namespace TMM.Tests
 			var coordinates = moved.GetObservation<ICoordinateObservation>(ObservationType.Coordinate).Coordinates;
 			Assert.InRange(coordinates.Latitude, 0.8 - 0.00034, 0.8 + 0.00034);
 			Assert.InRange(coordinates.Longitude, -0.2 - 0.00034, -0.2 + 0.00034);
+		}
+
+		// A mask that names BeiDou tracking reaches the receiver.
+		[Fact]
+		public void SatelliteMaskTurnsBeiDouTrackingOff()
+		{
+			var satellites = (SsiSatellitesBase)sensor.GetInterface<ISsiSatellites>();
+			var beiDou = (ISatelliteMaskParameterTrackBeiDou)satellites.CreateSatelliteMaskParameter(SatelliteMaskParameterType.TrackBeiDou);
+			beiDou.TrackBeiDou = false;
+
+			satellites.SetSatelliteMask(new SatelliteMask(new ISatelliteMaskParameter[] { beiDou }));
+
+			var mask = satellites.GetSatelliteMask().Parameters;
+			Assert.False(mask.OfType<ISatelliteMaskParameterTrackBeiDou>().Single().TrackBeiDou);
 		}
 
 		[Theory]

@@ -247,6 +247,29 @@ namespace TMM.Tests
 				Phone.Send(() => Model.LatestPosition = new Position());
 			}
 		}
+
+		// A new position with the satellite list of the last one still refreshes the accuracy.
+		[Fact]
+		public void NewPositionWithTheSameSatellitesRefreshesTheAccuracy()
+		{
+			var refreshed = 0;
+			EventHandler count = (sender, e) => Interlocked.Increment(ref refreshed);
+			var position = new Position();
+			position.UpdateSatellites(new System.Collections.Generic.List<TrackingState>(), 1);
+			Model.UpdateAccuracyEvent += count;
+			try
+			{
+				Phone.Send(() => Model.LatestPosition = position);
+				Phone.WaitIdle();
+
+				Assert.Equal(1, refreshed);
+			}
+			finally
+			{
+				Model.UpdateAccuracyEvent -= count;
+				Phone.Send(() => Model.LatestPosition = new Position());
+			}
+		}
 	}
 
 	/// <summary>

@@ -36,7 +36,7 @@ namespace TMM.Tests
 				Assert.Equal(frame, JSONStringToReferenceFrame(ReferenceFrameToJSONString(frame)));
 			foreach (var frame in Enum.GetValues<ReferenceFrame>())
 				Assert.Equal(frame, ConvertReferenceFrame(ConvertReferenceFrame(frame)));
-			Assert.Equal(ReferenceFrame.ITRF2005, ConvertReferenceFrame(ReferenceFrameExt.ITRF2014_current));
+			Assert.Equal(ReferenceFrame.ITRF2014, ConvertReferenceFrame(ReferenceFrameExt.ITRF2014_current));
 		}
 
 		// Auto selection is offered only as a source, ITRF2014 at the current epoch only as a target, Off in neither.

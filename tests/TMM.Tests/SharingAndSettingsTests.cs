@@ -113,6 +113,27 @@ namespace TMM.Tests
 			Assert.Empty(Phone.Location.TestProviders);
 		}
 
+		// A position that came while another app was the mock location app is not shared; once the app is again, positions are.
+		[Fact]
+		public void SharingStartsAgainOnceTheAppIsTheMockAppAgain()
+		{
+			SetUpMockLocation();
+			try
+			{
+				app.Run("toggle " + ShareSwitch, "wait 1");
+				Phone.MockLocationApp = "com.example.other";
+				Model.GnssHelper.TMMLocationProcessor.ProcessPosition(Fix(SolutionType.FixedRtk, RTXPositionType.NoPosition, 42, 100.5, 80));
+				Phone.MockLocationApp = Phone.PackageName;
+				Model.GnssHelper.TMMLocationProcessor.ProcessPosition(Fix(SolutionType.FixedRtk, RTXPositionType.NoPosition, 42, 100.5, 80));
+
+				Assert.True(Phone.Location.TestProviders.ContainsKey("gps"));
+			}
+			finally
+			{
+				PutBackMockLocation();
+			}
+		}
+
 		// The extras of the published location: correction state and station from the solution, values the receiver lacks left out.
 		[Theory]
 		[InlineData(SolutionType.FixedRtk, RTXPositionType.NoPosition, 42, 100.5, 80, 3, "0042")]

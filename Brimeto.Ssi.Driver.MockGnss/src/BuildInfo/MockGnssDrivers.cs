@@ -238,7 +238,7 @@ namespace BuildInfo
             }
             // Parameters the mask did not mention are passed on with the values read from the
             // simulator before the loop.
-            _sensor.Simulator.SetSatelliteMask(minimumElevation, trackGPS, trackGlonass, trackGalileo, trackQZSS);
+            _sensor.Simulator.SetSatelliteMask(minimumElevation, trackGPS, trackGlonass, trackGalileo, trackBeiDou, trackQZSS);
         }
 
         public override void StartSatelliteStreaming()

@@ -27,10 +27,9 @@ namespace TMM.Model
         }
         public BiasCalibration()
         {
-            StartBiasCalibration();
-            // Set after starting, so updates arriving in the meantime still see the initial false
-            // value and confirm automatically.
+            // Set before starting, so the first step waits for the start button.
             StartButtonNotPressed = true;
+            StartBiasCalibration();
         }
         public void StartBiasCalibration()
         {

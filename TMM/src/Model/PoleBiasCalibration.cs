@@ -51,10 +51,12 @@ namespace TMM.Model
                 CorrectionIsOk = false;
                 return;
             }
-            // Only the float solution types listed here count as good enough; every other solution
-            // type falls to the default branch.
+            // Only the float and fixed solution types listed here count as good enough; every other
+            // solution type falls to the default branch.
             switch (position.SolutionType)
             {
+                case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.FixedRtk:
+                case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.OtfFixed:
                 case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.FloatPP:
                 case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.FloatSBAS:
                 case Brimeto.Ssi.Interfaces.Gnss.Positioning.SolutionType.FloatRTK:

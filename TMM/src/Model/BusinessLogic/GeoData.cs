@@ -91,8 +91,8 @@ namespace TMM.Model.BusinessLogic
                 lock (geoidModelCacheAccess)
                 {
                     // Hands out a copy, so callers can enumerate it while another thread appends
-                    // to the cache.
-                    return geoidModelCache.ToList();
+                    // to the cache; an empty list while the cache could not be built.
+                    return geoidModelCache?.ToList() ?? new List<GeoidModel>();
                 }
             }
         }

@@ -280,9 +280,10 @@ namespace Brimeto.Ssi.Driver.MockGnss
         {
             WaitTimeOut(200);
             // Once CancelTiltCalibration has set the cancel flag, this throws instead of reporting
-            // the calibrated state.
+            // the calibrated state, and clears the flag for the next calibration.
             if (_CancelCurrrentElectronicCalibration)
             {
+                _CancelCurrrentElectronicCalibration = false;
                 throw new OperationCanceledException("Tilt calibration has been canceled.");
             }
             this.NewElectronicBubbleState.Invoke(this,
@@ -480,12 +481,13 @@ namespace Brimeto.Ssi.Driver.MockGnss
             maxPdop = 5;
         }
 
-        internal void SetSatelliteMask(double minElevation, bool trackGPS, bool trackGlonass, bool trackGalileo, bool trackQZSS)
+        internal void SetSatelliteMask(double minElevation, bool trackGPS, bool trackGlonass, bool trackGalileo, bool trackBeiDou, bool trackQZSS)
         {
             _MinSatAzimut = minElevation;
             this._TrackGps = trackGPS;
             this._TrackGlonass = trackGlonass;
             this._TrackGalileo = trackGalileo;
+            this._TrackBeidou = trackBeiDou;
             this._TrackQZSS = trackQZSS;
         }
 
