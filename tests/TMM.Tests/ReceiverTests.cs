@@ -254,8 +254,7 @@ namespace TMM.Tests
 		{
 			var refreshed = 0;
 			EventHandler count = (sender, e) => Interlocked.Increment(ref refreshed);
-			var position = new Position();
-			position.UpdateSatellites(new System.Collections.Generic.List<TrackingState>(), 1);
+			var position = new Position { SatelliteListChanged = false };
 			Model.UpdateAccuracyEvent += count;
 			try
 			{

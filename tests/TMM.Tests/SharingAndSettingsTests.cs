@@ -120,11 +120,12 @@ namespace TMM.Tests
 			SetUpMockLocation();
 			try
 			{
+				var fix = Fix(SolutionType.FixedRtk, RTXPositionType.NoPosition, 42, 100.5, 80);
 				app.Run("toggle " + ShareSwitch, "wait 1");
 				Phone.MockLocationApp = "com.example.other";
-				Model.GnssHelper.TMMLocationProcessor.ProcessPosition(Fix(SolutionType.FixedRtk, RTXPositionType.NoPosition, 42, 100.5, 80));
+				Model.GnssHelper.TMMLocationProcessor.ProcessPosition(fix);
 				Phone.MockLocationApp = Phone.PackageName;
-				Model.GnssHelper.TMMLocationProcessor.ProcessPosition(Fix(SolutionType.FixedRtk, RTXPositionType.NoPosition, 42, 100.5, 80));
+				Model.GnssHelper.TMMLocationProcessor.ProcessPosition(fix);
 
 				Assert.True(Phone.Location.TestProviders.ContainsKey("gps"));
 			}
